@@ -343,7 +343,7 @@ namespace AlbeRel.ScrubbedTitleScreen
         internal static bool HasServer => _server != null;
         internal static bool CanJoin => HasServer && !Connected && QuickJoin.JoiningAvailable;
         internal static bool Browsing =>
-            Active && Stage == ServerPageStage.ServerInfo && Time.frameCount != _stageChangedFrame;
+            Active && Stage == ServerPageStage.Splash && Time.frameCount != _stageChangedFrame;
 
         internal static bool Active { get; private set; }
 
@@ -383,7 +383,7 @@ namespace AlbeRel.ScrubbedTitleScreen
                 Open(server, null,
                     server != null && QuickJoin.JoiningAvailable &&
                     PresentationSettings.TitleClickAction.Value == ServerClickAction.ShowJoinPrompt
-                        ? ServerPageStage.Confirmation : ServerPageStage.ServerInfo);
+                        ? ServerPageStage.Confirmation : ServerPageStage.Splash);
         }
 
         internal static void FromPause(Menu menu)
@@ -404,7 +404,7 @@ namespace AlbeRel.ScrubbedTitleScreen
                 Open(server, menu,
                     server != null && QuickJoin.JoiningAvailable && !CurrentServer.IsConfigured(server) &&
                     PresentationSettings.PauseEntryAction.Value == ServerClickAction.ShowJoinPrompt
-                        ? ServerPageStage.Confirmation : ServerPageStage.ServerInfo);
+                        ? ServerPageStage.Confirmation : ServerPageStage.Splash);
         }
 
         private static void Open(ServerTarget server, Menu menu, ServerPageStage stage, bool returnToSplash = false)
@@ -445,7 +445,7 @@ namespace AlbeRel.ScrubbedTitleScreen
             if (!Active || _page != expected || _invalidated || !CanJoin ||
                 QuickJoin.Attempt != null || Time.frameCount == _openedFrame)
                 return;
-            if (Stage == ServerPageStage.ServerInfo && PresentationSettings.ConfirmBeforeJoining.Value)
+            if (Stage == ServerPageStage.Splash && PresentationSettings.ConfirmBeforeJoining.Value)
                 ChangeStage(ServerPageStage.Confirmation, true);
             else
                 Join();

@@ -320,6 +320,10 @@ namespace AlbeRel.ScrubbedTitleScreen
             Hover.Clear();
         }
 
+        // The popup's controls are private fields of the game's popup, read by name.
+        static T Read<T>(UnifiedPopup popup, string field) where T : class =>
+            HarmonyLib.AccessTools.Field(typeof(UnifiedPopup), field)?.GetValue(popup) as T;
+
         internal static void ResetImages()
         {
             Normal.Invalidate(); Hover.Invalidate();
