@@ -186,6 +186,8 @@ namespace AlbeRel.ScrubbedTitleScreen
             // Patches go first, so nothing the game runs during the teardown reaches the plugin.
             _harmony?.UnpatchAll(Guid);
             _harmony = null;
+            // An open server page goes with the plugin, taken out of the popup stack even when buried.
+            ServerPage.Disabled();
             ReloadCommand.Dispose();
             QuickJoin.Dispose();
             RemoveTitleImage();

@@ -60,7 +60,7 @@ namespace AlbeRel.ScrubbedTitleScreen
             }
             _interactable = _join.interactable; _joinActive = _join.gameObject.activeSelf;
             _join.interactable = ServerPage.CanJoin;
-            _join.gameObject.SetActive(ServerPage.CanJoin);
+            _join.gameObject.SetActive(ServerPage.HasServer);
             _joinFocus = join.gameObject.AddComponent<PageButtonFocus>();
             _backFocus = back.gameObject.AddComponent<PageButtonFocus>();
             _joinFocus.Configure(join, keyboard);

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using BepInEx;
 using BepInEx.Bootstrap;
+using BepInEx.Configuration;
+using HarmonyLib;
 using StbImageWriteSharp;
 using UnityEngine;
 using Xunit;
@@ -62,6 +64,10 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             StandIn.Step();
             Loaded = null;
         }
+
+        /// <summary>A setting as a configuration manager reaches it: the plugin's own entry.</summary>
+        protected ConfigEntry<T> Setting<T>(string section, string key) =>
+            ((ConfigFile)AccessTools.Property(typeof(BaseUnityPlugin), "Config").GetValue(Loaded)).Bind(section, key, default(T));
 
         protected void Click(string fragment, int frames = 2)
         {

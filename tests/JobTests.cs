@@ -87,6 +87,86 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
         }
 
         [Fact]
+        public void TitleImage_SwapsAndSoundsOnHover_AndOnlyItsVisiblePixelsTakeTheClick()
+        {
+            // Opaque on its left 120 of 200 pixels, transparent on the rest.
+            Png(TitleImage, 200, 100, (x, y) => x < 120 ? 0xDD2222FFu : 0u);
+            Png("Scrubbed_Title_Screen/TitleImage_Hover.png", 200, 100, (x, y) => x < 120 ? 0x2222DDFFu : 0u);
+            Wav("Scrubbed_Title_Screen/TitleImage_Hover.wav", 1f);
+            Start("[1. Server]\nAddress = play.example.com\n\n[2. Title Image]\nTitle hover start at (seconds) = 0.5\n");
+            // TopCenter, 40 below the top edge, at its own size.
+            Assert.Contains("RawImage \"ScrubbedTitleScreen_TitleImage\" texture 200x100 #DD2222FF at (860,940 200x100)", Screen);
+
+            StandIn.MovePointer(900f, 990f);
+            StandIn.Step(2);
+            Assert.Contains("texture 200x100 #2222DDFF", Screen);
+            Match sound = Regex.Match(Screen, "Sound \"TitleImage_Hover.wav\" volume 0.50 at sample (\\d+)");
+            Assert.True(sound.Success && int.Parse(sound.Groups[1].Value) >= 22050, Screen);
+
+            StandIn.MovePointer(100f, 100f);
+            StandIn.Step(2);
+            Assert.Contains("texture 200x100 #DD2222FF", Screen);
+            Assert.Matches("Sound \"TitleImage_Hover.wav\" volume 0.[0-4]", Screen);
+            StandIn.Step(15);
+            Assert.DoesNotContain("Sound", Screen);
+
+            StandIn.Click(1045f, 990f);
+            StandIn.Step(2);
+            Assert.DoesNotContain("Text \"Back\"", Screen);
+            StandIn.Click(900f, 990f);
+            StandIn.Step(2);
+            Assert.Contains("Text \"Back\"", Screen);
+        }
+
+        [Fact]
+        public void TitleImage_KeyboardFocusDrawsTheFocusFrame()
+        {
+            Png(TitleImage, 200, 100, 0xDD2222FF);
+            Start("[1. Server]\nAddress = play.example.com\n");
+            Assert.DoesNotContain("ArtworkFocusFrame", Screen);
+
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.UpArrow);
+
+            Assert.Contains("ArtworkFocusFrame \"ScrubbedTitleScreen_ArtworkFocus\"", Screen);
+            Press(KeyCode.Return);
+            Assert.Contains("Text \"Back\"", Screen);
+        }
+
+        [Fact]
+        public void TitlePageEntry_WithoutArtwork_IsAMenuButtonInTheKeyboardNavigation()
+        {
+            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n");
+            Assert.Contains("Text \"Example Hall\"", Screen);
+
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.UpArrow);
+            Assert.Matches("Text \"Example Hall\" at .* \\[selected\\]", Screen);
+
+            Press(KeyCode.Return);
+            Assert.Contains("Text \"Back\"", Screen);
+            Assert.Contains("Text \"Join\"", Screen);
+        }
+
+        [Fact]
+        public void TitleTips_ChangeByKeyClickAndTimer_OverADarkBacking()
+        {
+            Start("[7. Title Screen Tips]\nEnabled = true\nUse join page tips = false\nTips = Alpha||Beta||Gamma\n" +
+                  "Tip order = InOrder\nChange tips every (seconds) = 1\n");
+            Assert.Contains("Text \"Alpha\"", Screen);
+            Assert.Contains("SoftTipBacking", Screen);
+
+            Press(KeyCode.PageDown);
+            Assert.Contains("Text \"Beta\"", Screen);
+            Click("Text \"Beta\"");
+            Assert.Contains("Text \"Gamma\"", Screen);
+            StandIn.Step(60);
+            Assert.Contains("Text \"Alpha\"", Screen);
+            Press(KeyCode.PageUp);
+            Assert.Contains("Text \"Gamma\"", Screen);
+        }
+
+        [Fact]
         public void Changelog_ShowsTheFile_AndClearingTheSettingRestoresTheGamesText()
         {
             Write("Changes.txt", "Our <color=#ffcc00>own</color> changes");
@@ -99,6 +179,117 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             StandIn.Step();
             Assert.DoesNotContain("Our own changes", Screen);
             Assert.Contains("Patch notes", Screen);
+        }
+
+        [Fact]
+        public void ServerPage_ShowsItsImagesAndTips_PagesThroughThem_AndEscapeCloses()
+        {
+            Png("Scrubbed_Title_Screen/JoinBackground.png", 64, 36, 0x101080FF);
+            Png("Scrubbed_Title_Screen/Pages/01.png", 64, 36, 0x801010FF);
+            Png("Scrubbed_Title_Screen/Pages/02.png", 64, 36, 0x108010FF);
+            Write("Scrubbed_Title_Screen/JoinTips.txt", "First tip\nSecond tip\nThird tip");
+            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n\n[6. Join Page Tips]\nTip order = InOrder\n");
+
+            Click("Text \"Example Hall\"");
+            Assert.Matches("ScrubbedTitleScreen_JoinImage\" texture 64x36 #101080FF at \\(0,0 1920x1080\\) alpha 0", Screen);
+            StandIn.Step(20);
+            Assert.Contains("ScrubbedTitleScreen_JoinImage\" texture 64x36 #101080FF at (0,0 1920x1080)\n", Screen);
+            Assert.Contains("Text \"First tip\"", Screen);
+            Assert.Contains("Text \"Back\"", Screen);
+            Assert.Contains("Text \"Join\"", Screen);
+
+            Press(KeyCode.PageDown);
+            Assert.Contains("#801010FF", Screen);
+            Assert.Contains("Text \"Second tip\"", Screen);
+            StandIn.Click(960f, 900f);
+            StandIn.Step(2);
+            Assert.Contains("#108010FF", Screen);
+            Assert.Contains("Text \"Third tip\"", Screen);
+
+            Press(KeyCode.Escape);
+            Assert.DoesNotContain("ScrubbedTitleScreen_JoinImage", Screen);
+            Assert.Contains("Text \"Start Game\"", Screen);
+        }
+
+        [Fact]
+        public void QuickJoin_JoinsWithTheRecentCharacterAndTheSavedPassword()
+        {
+            DedicatedServer server = ValheimStandIn.RegisterServer("play.example.com:2456", "secret");
+            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\nPassword = secret\n", "Astrid", "Ragnar");
+
+            Click("Text \"Example Hall\"");
+            Click("Text \"Join\"");
+            Assert.Contains("Join this server with your most recently selected character?", Screen);
+            Click("Text \"Join\"", 30);
+
+            Assert.Equal(new[] { "secret" }, server.ReceivedPasswords);
+            Assert.Equal(new[] { "Astrid" }, server.Players);
+            Assert.Contains("Connected to play.example.com:2456 as Astrid", Screen);
+        }
+
+        [Fact]
+        public void PauseEntry_SwitchesToTheServerWithTheSameCharacter_AndSaysConnectedThere()
+        {
+            DedicatedServer main = ValheimStandIn.RegisterServer("play.example.com:2456");
+            DedicatedServer other = ValheimStandIn.RegisterServer("other.example.com:2456");
+            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n\n[4. Join Page]\nConfirm before joining = false\n",
+                "Astrid", "Ragnar");
+            // The game's own join, to another server, with the second character.
+            ZSteamMatchmaking.instance.QueueServerJoin("other.example.com:2456");
+            StandIn.Step();
+            Press(KeyCode.RightArrow);
+            Press(KeyCode.Return, 30);
+            Assert.Equal(new[] { "Astrid" }, other.Players);
+
+            Press(KeyCode.Escape);
+            Click("Text \"Example Hall\"");
+            Click("Text \"Join\"", 40);
+            Assert.Equal(new[] { "Astrid" }, main.Players);
+            Assert.Contains("Connected to play.example.com:2456 as Astrid", Screen);
+
+            Press(KeyCode.Escape);
+            Click("Text \"Example Hall\"");
+            Assert.Matches("Text \"Connected\" at .* \\[disabled\\]", Screen);
+            Press(KeyCode.Escape);
+            Setting<bool>("1. Server", "Hide on current server").Value = true;
+            StandIn.Step();
+            Assert.DoesNotContain("Example Hall", Screen);
+        }
+
+        [Fact]
+        public void Crosshair_HiddenWhileThePauseMenuOrThePageIsOpen()
+        {
+            ValheimStandIn.RegisterServer("play.example.com:2456");
+            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n\n[4. Join Page]\nConfirm before joining = false\n", "Astrid");
+            Click("Text \"Example Hall\"");
+            Click("Text \"Join\"", 30);
+            Assert.Contains("Image \"Crosshair\"", Screen);
+
+            Press(KeyCode.Escape);
+            Assert.DoesNotContain("Crosshair", Screen);
+            Click("Text \"Example Hall\"");
+            Assert.DoesNotContain("Crosshair", Screen);
+            // Escape closes the page, then the menu.
+            Press(KeyCode.Escape);
+            Assert.Contains("Text \"Continue\"", Screen);
+            Assert.DoesNotContain("Crosshair", Screen);
+            Press(KeyCode.Escape);
+            Assert.Contains("Image \"Crosshair\"", Screen);
+        }
+
+        [Fact]
+        public void LiveSettings_RefreshTheTipsAndTheTitleImage()
+        {
+            Start("[7. Title Screen Tips]\nEnabled = true\nUse join page tips = false\nTips = One\n");
+            Assert.Contains("Text \"One\"", Screen);
+
+            PresentationSettings.TitleTips.Tips.Value = "Two";
+            Png("Art/Title.png", 80, 40, 0x22AA22FF);
+            Setting<string>("2. Title Image", "PNG file").Value = "Art/Title.png";
+            StandIn.Step();
+
+            Assert.Contains("Text \"Two\"", Screen);
+            Assert.Contains("RawImage \"ScrubbedTitleScreen_TitleImage\" texture 80x40 #22AA22FF", Screen);
         }
 
         [Fact]
@@ -139,14 +330,16 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
         public void Unload_RemovesThePatches_AndRestoresTheGamesScreenAndCommand()
         {
             Png(TitleImage, 120, 60, 0xCC2222FF);
-            Start("[3. Title Branding]\nHide Valheim logo = true\n");
-            Assert.Contains("ScrubbedTitleScreen_TitleImage", Screen);
+            Start("[1. Server]\nAddress = play.example.com\n\n[3. Title Branding]\nHide Valheim logo = true\n");
+            Click("ScrubbedTitleScreen_TitleImage");
+            Assert.Contains("Text \"Back\"", Screen);
 
             Unload();
 
             Assert.False(Harmony.HasAnyPatches(Plugin.Guid));
             Assert.Contains("Image \"Logo\"", Screen);
             Assert.DoesNotContain("ScrubbedTitleScreen_", Screen);
+            Assert.DoesNotContain("Text \"Back\"", Screen);
             Assert.StartsWith("Unknown command", Type("sts reload"));
         }
     }
