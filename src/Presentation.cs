@@ -56,6 +56,7 @@ namespace AlbeRel.ScrubbedTitleScreen {
             _pointer = pointer;
             bool focused = interactable && (_keyboard || ZInput.IsGamepadActive()) && EventSystem.current && EventSystem.current.currentSelectedGameObject == _button.gameObject;
             if (_frame) _frame.enabled = focused;
+            _rollover.SetFocused(focused);
         }
 
         private void OnDisable() {

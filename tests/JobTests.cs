@@ -122,6 +122,7 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
         public void TitleImage_KeyboardFocusDrawsTheFocusFrame()
         {
             Png(TitleImage, 200, 100, 0xDD2222FF);
+            Png("Scrubbed_Title_Screen/TitleImage_Hover.png", 200, 100, 0x2222DDFF);
             Start("[1. Server]\nAddress = play.example.com\n");
             Assert.DoesNotContain("ArtworkFocusFrame", Screen);
 
@@ -129,6 +130,7 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             Press(KeyCode.UpArrow);
 
             Assert.Contains("ArtworkFocusFrame \"ScrubbedTitleScreen_ArtworkFocus\"", Screen);
+            Assert.Contains("texture 200x100 #2222DDFF", Screen);
             Press(KeyCode.Return);
             Assert.Contains("Text \"Back\"", Screen);
         }
