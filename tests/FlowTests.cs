@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+namespace AlbeRel.ScrubbedTitleScreen.Tests
+{
+    /// <summary>The branches of the jobs' flows: click actions, Join button looks, tip sources and joining rules.</summary>
+    public class FlowTests : Harness
+    {
+        private const string TitleImage = "Scrubbed_Title_Screen/TitleImage.png";
+
+        private void JoinFromTitle(string entry)
+        {
+            Click(entry);
+            Click("Text \"Join\"", 30);
+        }
+
+        [Theory]
+        [InlineData(ServerClickAction.JoinImmediately)]
+        [InlineData(ServerClickAction.ShowJoinPrompt)]
+        [InlineData(ServerClickAction.Disabled)]
+        public void TitleClickAction_DecidesWhatAClickOnTheTitleImageDoes(ServerClickAction action)
+        {
+            DedicatedServer server = ValheimStandIn.RegisterServer("play.example.com:2456");
+            Png(TitleImage, 200, 100, 0xDD2222FF);
+            Start("[1. Server]\nAddress = play.example.com\nTitle click action = " + action + "\n", "Astrid");
+
+            Click("ScrubbedTitleScreen_TitleImage", 30);
+
+            Assert.Equal(action == ServerClickAction.JoinImmediately ? new[] { "Astrid" } : new string[0], server.Players);
+            Assert.Equal(action == ServerClickAction.ShowJoinPrompt, Screen.Contains("Join this server with your most recently selected character?"));
+            if (action == ServerClickAction.Disabled)
+                Assert.DoesNotContain("Text \"Back", Screen);
+        }
+
+        [Theory]
+        [InlineData(JoinButtonAppearance.CustomImage, "ScrubbedTitleScreen_JoinButtonImage\" texture 100x40 #22AA22FF")]
+        [InlineData(JoinButtonAppearance.TitleImage, "ScrubbedTitleScreen_JoinButtonImage\" texture 200x100 #DD2222FF")]
+        [InlineData(JoinButtonAppearance.Text, "Text \"Join\"")]
+        public void JoinButton_TakesTheConfiguredLook_AndLeadsToTheConfirmation(JoinButtonAppearance appearance, string shown)
+        {
+            Png(TitleImage, 200, 100, 0xDD2222FF);
+            Png("Scrubbed_Title_Screen/JoinButton.png", 100, 40, 0x22AA22FF);
+            Start("[1. Server]\nAddress = play.example.com\n\n[5. Join Page Button]\nAppearance = " + appearance + "\n");
+
+            Click("ScrubbedTitleScreen_TitleImage");
+            Assert.Contains(shown, Screen);
+            Assert.Equal(appearance == JoinButtonAppearance.Text, !Screen.Contains("JoinButtonImage"));
+
+            Click(shown);
+            Assert.Contains("Join this server with your most recently selected character?", Screen);
+        }
+
+        [Fact]
+        public void TitleTips_ReuseTheJoinLists_OpeningsFirst_ThenTheFileShuffled()
+        {
+            Write("Scrubbed_Title_Screen/OpeningTips.txt", "Welcome");
+            Write("Scrubbed_Title_Screen/JoinTips.txt", "One\nTwo\nThree");
+            Start("[7. Title Screen Tips]\nEnabled = true\n");
+            Assert.Contains("Text \"Welcome\"", Screen);
+
+            var seen = new HashSet<string>();
+            for (int step = 0; step < 3; step++)
+            {
+                Press(KeyCode.PageDown);
+                seen.Add(Regex.Match(Screen, "Text \"(One|Two|Three)\"").Groups[1].Value);
+            }
+            Assert.Equal(new[] { "One", "Three", "Two" }, seen.OrderBy(tip => tip));
+        }
+
+        [Fact]
+        public void RejectedPassword_IsNotSentAgain_UntilItChanges()
+        {
+            DedicatedServer server = ValheimStandIn.RegisterServer("play.example.com:2456", "secret");
+            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\nPassword = wrong\n\n" +
+                  "[4. Join Page]\nConfirm before joining = false\n", "Astrid");
+
+            JoinFromTitle("Text \"Example Hall\"");
+            Assert.Equal(new[] { "wrong" }, server.ReceivedPasswords);
+            Assert.Contains("Text \"Incorrect password\"", Screen);
+            Click("Text \"OK\"");
+
+            JoinFromTitle("Text \"Example Hall\"");
+            Assert.Equal(new[] { "wrong" }, server.ReceivedPasswords);
+            Assert.Contains("Text \"Password required\"", Screen);
+            Click("Text \"Cancel\"", 5);
+
+            Setting<string>("1. Server", "Password").Value = "secret";
+            JoinFromTitle("Text \"Example Hall\"");
+            Assert.Equal(new[] { "wrong", "secret" }, server.ReceivedPasswords);
+            Assert.Equal(new[] { "Astrid" }, server.Players);
+        }
+
+        [Fact]
+        public void JoiningAnotherServer_CancelsTheQuickJoin_AndKeepsItsPassword()
+        {
+            ValheimStandIn.RegisterServer("play.example.com:2456", "secret");
+            DedicatedServer other = ValheimStandIn.RegisterServer("other.example.com:2456", "other");
+            // No character was played yet, so the game asks which one to join with.
+            ValheimStandIn.AddCharacter("Astrid");
+            Start("[1. Server]\nAddress = play.example.com\nPassword = secret\nTitle click action = JoinImmediately\n");
+            Click("Text \"play.example.com\"");
+            Assert.Contains("Text \"Character: Astrid\"", Screen);
+
+            ZSteamMatchmaking.instance.QueueServerJoin("other.example.com:2456");
+            StandIn.Step();
+            Click("Text \"Start\"", 30);
+
+            Assert.Null(QuickJoin.Attempt);
+            Assert.Empty(other.ReceivedPasswords);
+            Assert.Contains("Text \"Password required\"", Screen);
+        }
+
+        [Fact]
+        public void CurrentServer_IsTheSameMachineByAddress_ButNotOnAnotherPort()
+        {
+            DedicatedServer named = ValheimStandIn.RegisterServer("play.example.com:2456");
+            named.Address = IPAddress.Parse("10.0.0.7");
+            ValheimStandIn.RegisterServer("play.example.com:2457");
+            Start("[1. Server]\nName = Example Hall\nAddress = 10.0.0.7\n", "Astrid");
+
+            ZSteamMatchmaking.instance.QueueServerJoin("play.example.com:2456");
+            StandIn.Step();
+            Press(KeyCode.Return, 30);
+            Press(KeyCode.Escape);
+            Click("Text \"Example Hall\"");
+            Assert.Matches("Text \"Connected\" at .* \\[disabled\\]", Screen);
+
+            Press(KeyCode.Escape);
+            Click("Text \"Logout\"");
+            Click("Text \"Yes\"", 5);
+            ZSteamMatchmaking.instance.QueueServerJoin("play.example.com:2457");
+            StandIn.Step();
+            Press(KeyCode.Return, 30);
+            Press(KeyCode.Escape);
+            Click("Text \"Example Hall\"");
+            Assert.Contains("Text \"Join\"", Screen);
+            Assert.DoesNotContain("Connected\"", Screen);
+        }
+    }
+}
