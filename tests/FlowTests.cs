@@ -95,6 +95,20 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
         }
 
         [Fact]
+        public void UnknownAddress_FailsOnTheTitleScreen_AndTheEntryCanBeTriedAgain()
+        {
+            Start("[1. Server]\nName = Example Hall\nAddress = nowhere.example.com\n\n[4. Join Page]\nConfirm before joining = false\n", "Astrid");
+
+            JoinFromTitle("Text \"Example Hall\"");
+            Assert.Contains("Text \"Failed to connect\"", Screen);
+            Click("Text \"OK\"");
+
+            Assert.DoesNotMatch("Text \"Example Hall\" at .*disabled", Screen);
+            JoinFromTitle("Text \"Example Hall\"");
+            Assert.Contains("Text \"Failed to connect\"", Screen);
+        }
+
+        [Fact]
         public void JoiningAnotherServer_CancelsTheQuickJoin_AndKeepsItsPassword()
         {
             ValheimStandIn.RegisterServer("play.example.com:2456", "secret");
