@@ -190,7 +190,8 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             Png("Scrubbed_Title_Screen/Pages/01.png", 64, 36, 0x801010FF);
             Png("Scrubbed_Title_Screen/Pages/02.png", 64, 36, 0x108010FF);
             Write("Scrubbed_Title_Screen/JoinTips.txt", "First tip\nSecond tip\nThird tip");
-            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n\n[6. Join Page Tips]\nTip order = InOrder\n");
+            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n\n[4. Join Page]\nChange images every (seconds) = 1\n\n" +
+                  "[6. Join Page Tips]\nTip order = InOrder\n");
 
             Click("Text \"Example Hall\"");
             Assert.Matches("ScrubbedTitleScreen_JoinImage\" texture 64x36 #101080FF at \\(0,0 1920x1080\\) alpha 0", Screen);
@@ -207,6 +208,8 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             StandIn.Step(2);
             Assert.Contains("#108010FF", Screen);
             Assert.Contains("Text \"Third tip\"", Screen);
+            StandIn.Step(60);
+            Assert.Contains("#101080FF", Screen);
 
             Press(KeyCode.Escape);
             Assert.DoesNotContain("ScrubbedTitleScreen_JoinImage", Screen);
@@ -222,6 +225,10 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             Click("Text \"Example Hall\"");
             Click("Text \"Join\"");
             Assert.Contains("Join this server with your most recently selected character?", Screen);
+            // Escape steps back to the page first.
+            Press(KeyCode.Escape);
+            Assert.DoesNotContain("Join this server", Screen);
+            Click("Text \"Join\"");
             Click("Text \"Join\"", 30);
 
             Assert.Equal(new[] { "secret" }, server.ReceivedPasswords);
@@ -280,9 +287,10 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
         }
 
         [Fact]
-        public void LiveSettings_RefreshTheTipsAndTheTitleImage()
+        public void LiveSettings_RefreshTheTipsTheTitleImageAndAnOpenPage()
         {
-            Start("[7. Title Screen Tips]\nEnabled = true\nUse join page tips = false\nTips = One\n");
+            Png("Scrubbed_Title_Screen/JoinButton.png", 100, 40, 0x2222AAFF);
+            Start("[1. Server]\nAddress = play.example.com\n\n[7. Title Screen Tips]\nEnabled = true\nUse join page tips = false\nTips = One\n");
             Assert.Contains("Text \"One\"", Screen);
 
             PresentationSettings.TitleTips.Tips.Value = "Two";
@@ -292,6 +300,12 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
 
             Assert.Contains("Text \"Two\"", Screen);
             Assert.Contains("RawImage \"ScrubbedTitleScreen_TitleImage\" texture 80x40 #22AA22FF", Screen);
+            Click("ScrubbedTitleScreen_TitleImage");
+            Assert.Contains("ScrubbedTitleScreen_JoinButtonImage", Screen);
+            PresentationSettings.ButtonAppearance.Value = JoinButtonAppearance.Text;
+            StandIn.Step();
+            Assert.DoesNotContain("ScrubbedTitleScreen_JoinButtonImage", Screen);
+            Assert.Contains("Text \"Join\"", Screen);
         }
 
         [Fact]
