@@ -14,7 +14,5 @@ namespace BepInEx.Logging
 
         // Problems go to standard error so the host and tests can tell them apart from normal output.
         public void LogWarning(object data) => Console.Error.WriteLine("[Warning: " + _sourceName + "] " + data);
-        public void LogError(object data) => Console.Error.WriteLine("[Error: " + _sourceName + "] " + data);
-        public void LogInfo(object data) => Console.WriteLine("[Info: " + _sourceName + "] " + data);
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: canvases, canvas groups and the screen-point helpers.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera }
 
     public sealed class Camera : Behaviour { }
 

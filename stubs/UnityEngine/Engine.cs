@@ -270,9 +270,8 @@ namespace UnityEngine
         internal static void RunFrame()
         {
             Time.frameCount++;
-            Time.deltaTime = Time.unscaledDeltaTime = StandIn.FrameTime;
+            Time.unscaledDeltaTime = StandIn.FrameTime;
             Time.time += StandIn.FrameTime;
-            Time.unscaledTime += StandIn.FrameTime;
             StandIn.BeginFrameInput();
             StartPending();
             EventSystems.EventSystem.ProcessInput();
@@ -360,8 +359,6 @@ namespace UnityEngine
     {
         public static int frameCount { get; internal set; }
         public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; }
-        public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
     }
 

@@ -26,8 +26,6 @@ namespace UnityEngine
             set => m_Name = value ?? "";
         }
 
-        public int GetInstanceID() => m_InstanceId;
-
         private static bool IsNull(Object value) => (object)value == null || value.m_Destroyed;
 
         public static implicit operator bool(Object value) => !IsNull(value);
@@ -74,8 +72,6 @@ namespace UnityEngine
         [NonSerialized] internal bool m_ActiveSelf = true;
         [NonSerialized] internal bool m_DontDestroyOnLoad;
         public int layer;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name, params Type[] components)
         {
@@ -171,14 +167,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>()
-        {
-            var found = new List<T>();
-            foreach (Component component in m_Components)
-                if (!component.m_Destroyed && component is T match) found.Add(match);
-            return found.ToArray();
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             T[] all = GetComponentsInChildren<T>(includeInactive);
@@ -227,7 +215,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentInParent<T>(includeInactive);
@@ -272,12 +259,6 @@ namespace UnityEngine
             if (routine != null && routine.m_Owner == this) routine.m_Done = true;
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine coroutine in Engine.Coroutines)
-                if (coroutine.m_Owner == this) coroutine.m_Done = true;
-        }
-
         public void Invoke(string methodName, float time) =>
             Engine.Invokes.Add(new Engine.PendingInvoke { Owner = this, Method = methodName, Due = Time.time + Math.Max(0f, time) });
 
@@ -286,8 +267,6 @@ namespace UnityEngine
 
         public void CancelInvoke(string methodName) =>
             Engine.Invokes.RemoveAll(pending => pending.Owner == this && pending.Method == methodName);
-
-        public void CancelInvoke() => Engine.Invokes.RemoveAll(pending => pending.Owner == this);
     }
 
     public class YieldInstruction { }
@@ -361,8 +340,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => m_Children.Count;
-        public Transform GetChild(int index) => m_Children[index];
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 
         /// <summary>
@@ -402,13 +379,6 @@ namespace UnityEngine
             for (Transform walk = this; walk != null; walk = walk.m_Parent)
                 if (walk == parent) return true;
             return false;
-        }
-
-        public Transform Find(string name)
-        {
-            foreach (Transform child in m_Children)
-                if (child.name == name) return child;
-            return null;
         }
 
         internal Vector2 LocalToWorld(Vector2 point)

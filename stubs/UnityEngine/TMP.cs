@@ -9,10 +9,10 @@ using UnityEngine.UI;
 namespace TMPro
 {
     [Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
-    public enum TextWrappingModes { NoWrap = 0, Normal = 1, PreserveWhitespace = 2, PreserveWhitespaceNoWrap = 3 }
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3 }
-    public enum TextAlignmentOptions { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+    public enum FontStyles { Normal = 0, Bold = 1 }
+    public enum TextWrappingModes { NoWrap = 0, Normal = 1 }
+    public enum TextOverflowModes { Overflow = 0 }
+    public enum TextAlignmentOptions { TopLeft, Top, Center, BottomLeft, Bottom }
 
     public class TMP_FontAsset : UnityEngine.Object
     {
@@ -74,7 +74,7 @@ namespace TMPro
             var size = new Vector2(Widest(lines), lines.Count * m_FontSize * LineHeight);
             if (size.x <= 0f) size = Vector2.zero;
             string align = m_Alignment.ToString();
-            float x = align.EndsWith("Left") ? area.xMin + size.x / 2f : align.EndsWith("Right") ? area.xMax - size.x / 2f : area.center.x;
+            float x = align.EndsWith("Left") ? area.xMin + size.x / 2f : area.center.x;
             float y = align.StartsWith("Top") ? area.yMax - size.y / 2f : align.StartsWith("Bottom") ? area.yMin + size.y / 2f : area.center.y;
             m_Bounds = new Bounds(new Vector3(x, y), new Vector3(size.x, size.y));
             m_Changed = false;
@@ -110,8 +110,7 @@ namespace TMPro
             string shown = Displayed;
             m_Text = saved;
             float advance = m_FontSize * Advance;
-            bool wrap = (m_Wrapping == TextWrappingModes.Normal || m_Wrapping == TextWrappingModes.PreserveWhitespace) &&
-                        width > 0f && !float.IsInfinity(width);
+            bool wrap = m_Wrapping == TextWrappingModes.Normal && width > 0f && !float.IsInfinity(width);
             int perLine = wrap ? Math.Max(1, (int)Math.Floor(width / advance + 1e-4)) : int.MaxValue;
             var lines = new List<string>();
             if (shown.Length == 0) return lines;

@@ -16,7 +16,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction> m_Calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction call) => m_Calls.Remove(call);
         public void RemoveAllListeners() => m_Calls.Clear();
 
         public void Invoke()
@@ -167,9 +166,8 @@ namespace UnityEngine.UI
 
     public struct Navigation
     {
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public enum Mode { None = 0, Automatic = 3, Explicit = 4 }
         public Mode mode;
-        public bool wrapAround;
         public Selectable selectOnUp;
         public Selectable selectOnDown;
         public Selectable selectOnLeft;
@@ -179,20 +177,18 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
+        public Color normalColor, highlightedColor, selectedColor;
 
         public static ColorBlock defaultColorBlock => new ColorBlock
         {
             normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f),
-            pressedColor = new Color(0.78f, 0.78f, 0.78f), selectedColor = new Color(0.96f, 0.96f, 0.96f),
-            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1f, fadeDuration = 0.1f
+            selectedColor = new Color(0.96f, 0.96f, 0.96f)
         };
     }
 
     public struct SpriteState
     {
-        public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite;
+        public Sprite highlightedSprite, selectedSprite;
     }
 
     [Serializable]
@@ -259,8 +255,6 @@ namespace UnityEngine.UI
             {
                 case Navigation.Mode.Explicit: return explicitTarget;
                 case Navigation.Mode.None: return null;
-                case Navigation.Mode.Horizontal when direction.x == 0f: return null;
-                case Navigation.Mode.Vertical when direction.y == 0f: return null;
             }
             // Automatic: the nearest usable selectable whose centre lies that way, preferring ones
             // straight ahead.
@@ -337,9 +331,7 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour
     {
         public bool ignoreLayout;
-        public float minWidth = -1f, minHeight = -1f;
-        public float preferredWidth = -1f, preferredHeight = -1f;
-        public float flexibleWidth = -1f, flexibleHeight = -1f;
+        public float minHeight = -1f, preferredHeight = -1f, flexibleHeight = -1f;
     }
 
     public static class LayoutRebuilder

@@ -27,7 +27,6 @@ namespace BepInEx.Configuration
         public Type ValueType { get; }
 
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
     }
 
@@ -48,8 +47,6 @@ namespace BepInEx.Configuration
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
         }
-
-        public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
 
         // Invariant culture, so the comment in the file reads the same as the values beside it.
         public override string ToDescriptionString() =>
