@@ -12,12 +12,6 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
     {
         private const string TitleImage = "Scrubbed_Title_Screen/TitleImage.png";
 
-        private void JoinFromTitle(string entry)
-        {
-            Click(entry);
-            Click("Text \"Join\"", 30);
-        }
-
         [Theory]
         [InlineData(ServerClickAction.JoinImmediately)]
         [InlineData(ServerClickAction.ShowJoinPrompt)]
@@ -136,9 +130,7 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             ValheimStandIn.RegisterServer("play.example.com:2457");
             Start("[1. Server]\nName = Example Hall\nAddress = 10.0.0.7\n", "Astrid");
 
-            ZSteamMatchmaking.instance.QueueServerJoin("play.example.com:2456");
-            StandIn.Step();
-            Press(KeyCode.Return, 30);
+            JoinThroughTheGame("play.example.com:2456");
             Press(KeyCode.Escape);
             Click("Text \"Example Hall\"");
             Assert.Matches("Text \"Connected\" at .* \\[disabled\\]", Screen);
@@ -146,9 +138,7 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             Press(KeyCode.Escape);
             Click("Text \"Logout\"");
             Click("Text \"Yes\"", 5);
-            ZSteamMatchmaking.instance.QueueServerJoin("play.example.com:2457");
-            StandIn.Step();
-            Press(KeyCode.Return, 30);
+            JoinThroughTheGame("play.example.com:2457");
             Press(KeyCode.Escape);
             Click("Text \"Example Hall\"");
             Assert.Contains("Text \"Join\"", Screen);

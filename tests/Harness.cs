@@ -69,6 +69,21 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
         protected ConfigEntry<T> Setting<T>(string section, string key) =>
             ((ConfigFile)AccessTools.Property(typeof(BaseUnityPlugin), "Config").GetValue(Loaded)).Bind(section, key, default(T));
 
+        /// <summary>The page entry or image, then Join, then the frames the connection takes.</summary>
+        protected void JoinFromTitle(string entry)
+        {
+            Click(entry);
+            Click("Text \"Join\"", 30);
+        }
+
+        /// <summary>The game's own join: the address queued, then Start on the character selection.</summary>
+        protected static void JoinThroughTheGame(string address)
+        {
+            ZSteamMatchmaking.instance.QueueServerJoin(address);
+            StandIn.Step();
+            Press(KeyCode.Return, 30);
+        }
+
         protected void Click(string fragment, int frames = 2)
         {
             Vector2 centre = Centre(fragment);

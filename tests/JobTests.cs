@@ -244,10 +244,7 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n\n[4. Join Page]\nConfirm before joining = false\n",
                 "Astrid", "Ragnar");
             // The game's own join, to another server, with the second character.
-            ZSteamMatchmaking.instance.QueueServerJoin("other.example.com:2456");
-            StandIn.Step();
-            Press(KeyCode.RightArrow);
-            Press(KeyCode.Return, 30);
+            JoinThroughTheGame("other.example.com:2456");
             Assert.Equal(new[] { "Astrid" }, other.Players);
 
             Press(KeyCode.Escape);
@@ -270,8 +267,7 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
         {
             ValheimStandIn.RegisterServer("play.example.com:2456");
             Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n\n[4. Join Page]\nConfirm before joining = false\n", "Astrid");
-            Click("Text \"Example Hall\"");
-            Click("Text \"Join\"", 30);
+            JoinFromTitle("Text \"Example Hall\"");
             Assert.Contains("Image \"Crosshair\"", Screen);
 
             Press(KeyCode.Escape);
