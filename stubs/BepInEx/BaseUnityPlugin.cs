@@ -15,16 +15,15 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
+        // The version is accepted for signature compatibility; nothing in this stand-in reads it.
         public BepInPlugin(string GUID, string Name, string Version)
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = Version;
         }
 
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour

@@ -11,23 +11,20 @@ namespace UnityEngine
 {
     public enum AudioType { UNKNOWN = 0, MPEG = 13, OGGVORBIS = 14, WAV = 20 }
 
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
+    public enum AudioDataLoadState { Unloaded, Loading, Loaded }
 
     public sealed class AudioClip : Object
     {
-        internal AudioClip(string name, int frequency, int channels, int samples)
+        internal AudioClip(string name, int frequency, int samples)
         {
             this.name = name;
             this.frequency = frequency;
-            this.channels = channels;
             this.samples = samples;
         }
 
         public int frequency { get; }
         /// <summary>Samples per channel.</summary>
         public int samples { get; }
-        public int channels { get; }
-        public float length => (float)samples / frequency;
         public AudioDataLoadState loadState { get; private set; }
 
         // The file was decoded when its request completed, so the data is ready at once.
@@ -169,7 +166,7 @@ namespace UnityEngine
                 // Unity cannot make a clip without samples, and counts them in an int.
                 if (format.samples <= 0 || format.samples > int.MaxValue)
                     return "Cannot decode " + name + " as " + m_Type + ": " + format.samples + " samples.";
-                audioClip = new AudioClip(name, format.frequency, format.channels, (int)format.samples);
+                audioClip = new AudioClip(name, format.frequency, (int)format.samples);
                 return null;
             }
 
@@ -252,7 +249,7 @@ namespace UnityEngine
 
         public sealed class UnityWebRequest : IDisposable
         {
-            public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+            public enum Result { InProgress, Success, ConnectionError, DataProcessingError = 4 }
 
             internal UnityWebRequest(string url, DownloadHandler downloadHandler)
             {
@@ -260,8 +257,8 @@ namespace UnityEngine
                 this.downloadHandler = downloadHandler;
             }
 
-            public string url { get; set; }
-            public DownloadHandler downloadHandler { get; set; }
+            public string url { get; }
+            public DownloadHandler downloadHandler { get; }
             public Result result { get; private set; }
             public string error { get; private set; }
 
@@ -272,7 +269,7 @@ namespace UnityEngine
             public UnityWebRequestAsyncOperation SendWebRequest()
             {
                 Transfer();
-                return new UnityWebRequestAsyncOperation(this) { isDone = true };
+                return new UnityWebRequestAsyncOperation { isDone = true };
             }
 
             private void Transfer()
@@ -310,12 +307,7 @@ namespace UnityEngine
             public void Dispose() => downloadHandler?.Dispose();
         }
 
-        public sealed class UnityWebRequestAsyncOperation : AsyncOperation
-        {
-            internal UnityWebRequestAsyncOperation(UnityWebRequest webRequest) => this.webRequest = webRequest;
-
-            public UnityWebRequest webRequest { get; }
-        }
+        public sealed class UnityWebRequestAsyncOperation : AsyncOperation { }
 
         public static class UnityWebRequestMultimedia
         {

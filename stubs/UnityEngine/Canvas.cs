@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: canvases, canvas groups and the screen-point helpers.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public sealed class Camera : Behaviour { }
 
@@ -38,9 +38,7 @@ namespace UnityEngine
     public sealed class CanvasGroup : Behaviour, ICanvasRaycastFilter
     {
         public float alpha = 1f;
-        public bool interactable = true;
         public bool blocksRaycasts = true;
-        public bool ignoreParentGroups;
 
         public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => blocksRaycasts;
     }

@@ -336,7 +336,6 @@ namespace UnityEngine
                 PendingScene = null;
                 foreach (GameObject root in Roots.ToArray())
                     if (!root.m_DontDestroyOnLoad) DestroyNow(root);
-                SceneManagement.SceneManager.ActiveSceneName = scene;
                 StandIn.SceneBuilder?.Invoke(scene);
             }
             Objects.RemoveAll(item => item.m_Destroyed);
@@ -369,7 +368,7 @@ namespace UnityEngine
             Engine.Objects.OfType<T>().Where(item => !item.m_Destroyed).ToArray();
     }
 
-    public enum ColorSpace { Uninitialized = -1, Gamma = 0, Linear = 1 }
+    public enum ColorSpace { Linear = 1 }
 
     public static class QualitySettings
     {
@@ -384,7 +383,6 @@ namespace UnityEngine
         /// </summary>
         public static class SceneManager
         {
-            internal static string ActiveSceneName = "";
             public static void LoadScene(string sceneName) => Engine.PendingScene = sceneName;
         }
     }

@@ -26,7 +26,6 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public int depth;
     }
 
     public abstract class UIBehaviour : MonoBehaviour
@@ -68,7 +67,7 @@ namespace UnityEngine.EventSystems
                 if (!graphic.raycastTarget ||
                     !RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, eventData.position, null, graphic.raycastPadding) ||
                     !graphic.Raycast(eventData.position, null)) continue;
-                raycastResults.Add(new RaycastResult { gameObject = graphic.gameObject, depth = index });
+                raycastResults.Add(new RaycastResult { gameObject = graphic.gameObject });
             }
         }
 

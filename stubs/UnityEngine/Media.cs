@@ -1,16 +1,16 @@
 // Stand-in for the Unity engine: textures and image loading, sprites, shaders, materials and animators.
-// Nothing is drawn, so these keep only what callers read back: pixels, material values and triggers.
+// Nothing is drawn, so these keep only what callers read back: pixels and the shader's properties.
 using System;
 using System.Collections.Generic;
 using StbImageSharp;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGBA32 = 4 }
 
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureWrapMode { Clamp = 1 }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Bilinear = 1 }
 
     public class Texture : Object
     {
@@ -28,7 +28,7 @@ namespace UnityEngine
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
-        // Both formats hold 8 bits a channel, so Color32 stores either; mipmaps matter only for drawing.
+        // The format holds 8 bits a channel, as Color32 does; mipmaps matter only for drawing.
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) =>
             Replace(width, height, new Color32[width * height]);
 
@@ -98,11 +98,8 @@ namespace UnityEngine
     {
         private Sprite() { }
 
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
-        // The pivot only places the sprite when drawn, which the stand-in never does.
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+        // The texture, area and pivot only matter when the sprite is drawn, which the stand-in never does.
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public sealed class Shader : Object
@@ -119,10 +116,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        private readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
-        private readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-        private readonly HashSet<string> m_Keywords = new HashSet<string>();
-
         public Material(Shader shader) => this.shader = shader;
 
         public Material(Material source)
@@ -130,33 +123,23 @@ namespace UnityEngine
             if (source == null) throw new ArgumentNullException(nameof(source));
             name = source.name;
             shader = source.shader;
-            m_Colors = new Dictionary<string, Color>(source.m_Colors);
-            m_Floats = new Dictionary<string, float>(source.m_Floats);
-            m_Keywords = new HashSet<string>(source.m_Keywords);
         }
 
-        public Shader shader { get; set; }
+        public Shader shader { get; }
 
         public bool HasProperty(string name) => shader != null && shader.PropertyNames.Contains(name);
 
-        // Values are kept even for names the shader lacks, as Unity keeps them; unset ones read as zero.
-        public void SetColor(string name, Color value) => m_Colors[name] = value;
-        public Color GetColor(string name) => m_Colors.TryGetValue(name, out Color value) ? value : default(Color);
-        public void SetFloat(string name, float value) => m_Floats[name] = value;
-        public float GetFloat(string name) => m_Floats.TryGetValue(name, out float value) ? value : 0f;
-
-        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
+        // Values and keywords only matter when something is drawn, and nothing reads them back.
+        public void SetColor(string name, Color value) { }
+        public void SetFloat(string name, float value) { }
+        public void EnableKeyword(string keyword) { }
+        public void DisableKeyword(string keyword) { }
     }
 
-    /// <summary>No state machine runs; the animator only remembers which triggers are set.</summary>
+    /// <summary>No state machine runs and nothing reads triggers back, so the animator keeps none.</summary>
     public class Animator : Behaviour
     {
-        private readonly HashSet<string> m_Triggers = new HashSet<string>();
-
-        public void SetTrigger(string name) => m_Triggers.Add(name);
-        public void ResetTrigger(string name) => m_Triggers.Remove(name);
-        internal bool IsSet(string name) => m_Triggers.Contains(name);
+        public void SetTrigger(string name) { }
+        public void ResetTrigger(string name) { }
     }
 }

@@ -43,7 +43,6 @@ namespace UnityEngine
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static void Destroy(Object obj) => Engine.Destroy(obj);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -214,7 +213,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentInParent<T>(includeInactive);
@@ -311,22 +309,17 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
     }
 
     public class Transform : Component, IEnumerable
     {
         [NonSerialized] internal Transform m_Parent;
         [NonSerialized] internal readonly List<Transform> m_Children = new List<Transform>();
-        private Vector3 m_LocalPosition;
         public Vector3 localScale = Vector3.one;
         public Quaternion localRotation = Quaternion.identity;
 
-        public virtual Vector3 localPosition
-        {
-            get => m_LocalPosition;
-            set => m_LocalPosition = value;
-        }
+        // Nothing moves a plain transform, so it stays at its parent's origin.
+        public virtual Vector3 localPosition => default(Vector3);
 
         public Transform parent => m_Parent;
 
@@ -475,7 +468,6 @@ namespace UnityEngine
                     parent.yMin + parent.height * Mathf.Lerp(anchorMin.y, anchorMax.y, pivot.y) + anchoredPosition.y,
                     m_Z);
             }
-            set => anchoredPosition3D = value;
         }
 
         internal override Vector3 LayoutScale => IsScreen ? Vector3.one : localScale;

@@ -69,9 +69,7 @@ namespace UnityEngine
             for (Transform walk = graphic.transform; walk != null; walk = walk.parent)
             {
                 CanvasGroup group = walk.GetComponent<CanvasGroup>();
-                if (!group || !group.enabled) continue;
-                alpha *= group.alpha;
-                if (group.ignoreParentGroups) break;
+                if (group && group.enabled) alpha *= group.alpha;
             }
             return alpha;
         }

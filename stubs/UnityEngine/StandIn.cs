@@ -9,8 +9,8 @@ namespace UnityEngine
     public static class StandIn
     {
         /// <summary>Seconds per frame, scaled and unscaled alike.</summary>
-        public static float FrameTime = 1f / 60f;
-        public static ColorSpace ColorSpace = ColorSpace.Linear;
+        public const float FrameTime = 1f / 60f;
+        public const ColorSpace ColorSpace = UnityEngine.ColorSpace.Linear;
         /// <summary>Builds a scene's objects after SceneManager.LoadScene cleared the previous one.</summary>
         public static Action<string> SceneBuilder;
         /// <summary>Exceptions thrown by messages and coroutines, which Unity logs and survives.</summary>
@@ -67,7 +67,6 @@ namespace UnityEngine
             Pointer = new Vector2(-1f, -1f);
             SceneBuilder = null;
             Exceptions.Clear();
-            SceneManagement.SceneManager.ActiveSceneName = "";
         }
 
         /// <summary>What the screen shows: each drawn graphic, in draw order, and each playing sound.</summary>

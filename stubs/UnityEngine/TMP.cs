@@ -10,7 +10,7 @@ namespace TMPro
 {
     [Flags]
     public enum FontStyles { Normal = 0, Bold = 1 }
-    public enum TextWrappingModes { NoWrap = 0, Normal = 1 }
+    public enum TextWrappingModes { Normal = 1 }
     public enum TextOverflowModes { Overflow = 0 }
     public enum TextAlignmentOptions { TopLeft, Top, Center, BottomLeft, Bottom }
 
@@ -48,7 +48,7 @@ namespace TMPro
         public TextAlignmentOptions alignment { get => m_Alignment; set => Set(ref m_Alignment, value); }
 
         /// <summary>True from a property change until the text mesh is generated again.</summary>
-        public bool havePropertiesChanged { get => m_Changed; set => m_Changed = value; }
+        public bool havePropertiesChanged => m_Changed;
 
         /// <summary>The text's extent inside its rectangle, as of the last mesh generation.</summary>
         public Bounds textBounds => m_Bounds;

@@ -107,22 +107,13 @@ namespace UnityEngine.UI
         public virtual bool Raycast(Vector2 sp, Camera eventCamera)
         {
             if (!isActiveAndEnabled) return false;
-            bool ignoreParentGroups = false;
             for (Transform walk = transform; walk != null; walk = walk.parent)
             {
                 foreach (Component component in walk.gameObject.m_Components.ToArray())
                 {
                     if (component.m_Destroyed || !(component is ICanvasRaycastFilter filter)) continue;
-                    if (component is CanvasGroup group)
-                    {
-                        if (!group.enabled || ignoreParentGroups) continue;
-                        if (group.ignoreParentGroups) ignoreParentGroups = true;
-                        if (!group.IsRaycastLocationValid(sp, eventCamera)) return false;
-                    }
-                    else if (!(component is Behaviour behaviour) || behaviour.enabled)
-                    {
-                        if (!filter.IsRaycastLocationValid(sp, eventCamera)) return false;
-                    }
+                    if (component is Behaviour behaviour && !behaviour.enabled) continue;
+                    if (!filter.IsRaycastLocationValid(sp, eventCamera)) return false;
                 }
             }
             return true;
@@ -203,7 +194,7 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint }
 
         private Navigation m_Navigation = Navigation.defaultNavigation;
         private Transition m_Transition = Transition.ColorTint;
@@ -222,19 +213,7 @@ namespace UnityEngine.UI
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         protected bool isPointerInside { get; set; }
 
-        /// <summary>False when it, or an enclosing canvas group, is not interactable.</summary>
-        public virtual bool IsInteractable()
-        {
-            if (!m_Interactable) return false;
-            for (Transform walk = transform; walk != null; walk = walk.parent)
-            {
-                CanvasGroup group = walk.GetComponent<CanvasGroup>();
-                if (!group || !group.enabled) continue;
-                if (!group.interactable) return false;
-                if (group.ignoreParentGroups) break;
-            }
-            return true;
-        }
+        public virtual bool IsInteractable() => m_Interactable;
 
         public virtual void Select()
         {
@@ -317,7 +296,6 @@ namespace UnityEngine.UI
             {
                 if (!(child is RectTransform rect) || !child.gameObject.activeSelf) continue;
                 LayoutElement element = child.GetComponent<LayoutElement>();
-                if (element && element.ignoreLayout) continue;
                 float height = element && element.preferredHeight >= 0f ? element.preferredHeight :
                     element && element.minHeight >= 0f ? element.minHeight : rect.rect.height;
                 rect.anchorMin = rect.anchorMax = new Vector2(0f, 1f);
@@ -330,7 +308,6 @@ namespace UnityEngine.UI
 
     public class LayoutElement : UIBehaviour
     {
-        public bool ignoreLayout;
         public float minHeight = -1f, preferredHeight = -1f, flexibleHeight = -1f;
     }
 

@@ -9,8 +9,7 @@ public enum ServerJoinDataType
 {
     None,
     Steam,
-    PlayFab,
-    Dedicated
+    Dedicated = 3
 }
 
 public struct ServerJoinDataDedicated
@@ -44,8 +43,6 @@ public struct ServerJoinData
 
     // Only dedicated targets can be made here, so only they can be valid.
     public bool IsValid => m_type == ServerJoinDataType.Dedicated && !string.IsNullOrEmpty(m_dedicated.m_host);
-
-    public override string ToString() => m_type == ServerJoinDataType.Dedicated ? m_dedicated.ToString() : m_type.ToString();
 }
 
 /// <summary>Where a join request waits (from an invite or the command line) until the frontend takes it.</summary>
@@ -128,9 +125,8 @@ namespace Splatform
 {
     public struct PlatformUserID : IEquatable<PlatformUserID>
     {
+        // Dedicated servers have no host user, so nothing here makes an id: every one is the invalid default.
         private readonly string m_id;
-
-        public PlatformUserID(string id) => m_id = id;
 
         public bool IsValid => !string.IsNullOrEmpty(m_id);
 
@@ -139,6 +135,5 @@ namespace Splatform
         public bool Equals(PlatformUserID other) => string.Equals(m_id ?? "", other.m_id ?? "", StringComparison.Ordinal);
         public override bool Equals(object obj) => obj is PlatformUserID other && Equals(other);
         public override int GetHashCode() => (m_id ?? "").GetHashCode();
-        public override string ToString() => m_id ?? "";
     }
 }

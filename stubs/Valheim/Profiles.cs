@@ -6,10 +6,7 @@ public static class FileHelpers
 {
     public enum FileSource
     {
-        Auto,
-        Local,
-        Legacy,
-        Cloud
+        Local = 1
     }
 }
 

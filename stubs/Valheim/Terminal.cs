@@ -152,25 +152,10 @@ public class Console : Terminal
     }
 }
 
-/// <summary>The in-game chat; the stand-in's scenes have no chat window, so nothing ever focuses it.</summary>
+/// <summary>The in-game chat; the stand-in's scenes have no chat window, so there is no instance and nothing focuses it.</summary>
 public class Chat : Terminal
 {
-    public static Chat instance { get; private set; }
+    public static Chat instance { get; }
 
-    private bool m_focused;
-
-    internal new static void ResetStatics() => instance = null;
-
-    protected override void Awake()
-    {
-        base.Awake();
-        instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (instance == this) instance = null;
-    }
-
-    public bool HasFocus() => m_focused;
+    public bool HasFocus() => false;
 }

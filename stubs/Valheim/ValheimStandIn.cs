@@ -21,8 +21,8 @@ public sealed class DedicatedServer
     public string Host { get; }
     public ushort Port { get; }
 
-    /// <summary>Empty for a server without a password; the host may change it between joins.</summary>
-    public string Password { get; set; }
+    /// <summary>Empty for a server without a password.</summary>
+    public string Password { get; }
 
     /// <summary>
     /// What the host name resolves to. An IP literal resolves to itself; a name gets an address in
@@ -64,7 +64,6 @@ public static class ValheimStandIn
         TextInput.ResetStatics();
         Terminal.ResetStatics();
         Console.ResetStatics();
-        Chat.ResetStatics();
         AudioMan.ResetStatics();
         MultiBackendMatchmaking.ResetStatics();
         ZSteamMatchmaking.ResetStatics();

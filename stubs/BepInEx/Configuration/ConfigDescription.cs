@@ -19,20 +19,13 @@ namespace BepInEx.Configuration
 
     public abstract class AcceptableValueBase
     {
-        protected AcceptableValueBase(Type valueType)
-        {
-            ValueType = valueType;
-        }
-
-        public Type ValueType { get; }
-
         public abstract object Clamp(object value);
         public abstract string ToDescriptionString();
     }
 
     public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
     {
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+        public AcceptableValueRange(T minValue, T maxValue)
         {
             MinValue = minValue;
             MaxValue = maxValue;
