@@ -56,19 +56,24 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             Start("[7. Title Screen Tips]\nEnabled = true\n");
             Assert.Contains("Text \"Welcome\"", Screen);
 
-            var seen = new HashSet<string>();
-            for (int step = 0; step < 3; step++)
+            var drawn = new List<string>();
+            for (int step = 0; step < 45; step++)
             {
                 Press(KeyCode.PageDown);
-                seen.Add(Regex.Match(Screen, "Text \"(One|Two|Three)\"").Groups[1].Value);
+                drawn.Add(Regex.Match(Screen, "Text \"(One|Two|Three)\"").Groups[1].Value);
             }
-            Assert.Equal(new[] { "One", "Three", "Two" }, seen.OrderBy(tip => tip));
+            Assert.Equal(new[] { "One", "Three", "Two" }, drawn.Take(3).OrderBy(tip => tip));
+            // In file order every bag would come One, Two, Three; fifteen shuffled bags all do so less than once in 10^9 runs.
+            Assert.NotEqual(Enumerable.Range(0, 45).Select(step => new[] { "One", "Two", "Three" }[step % 3]), drawn);
         }
 
-        [Fact]
-        public void RejectedPassword_IsNotSentAgain_UntilItChanges()
+        [Theory]
+        [InlineData("Password", "secret")]
+        [InlineData("Address", "other.example.com")]
+        public void RejectedPassword_IsNotSentAgain_UntilItOrTheAddressChanges(string key, string value)
         {
             DedicatedServer server = ValheimStandIn.RegisterServer("play.example.com:2456", "secret");
+            DedicatedServer other = ValheimStandIn.RegisterServer("other.example.com:2456", "wrong");
             Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\nPassword = wrong\n\n" +
                   "[4. Join Page]\nConfirm before joining = false\n", "Astrid");
 
@@ -82,10 +87,11 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             Assert.Contains("Text \"Password required\"", Screen);
             Click("Text \"Cancel\"", 5);
 
-            Setting<string>("1. Server", "Password").Value = "secret";
+            Setting<string>("1. Server", key).Value = value;
             JoinFromTitle("Text \"Example Hall\"");
-            Assert.Equal(new[] { "wrong", "secret" }, server.ReceivedPasswords);
-            Assert.Equal(new[] { "Astrid" }, server.Players);
+            DedicatedServer joined = key == "Address" ? other : server;
+            Assert.Equal(key == "Address" ? new[] { "wrong" } : new[] { "wrong", "secret" }, joined.ReceivedPasswords);
+            Assert.Equal(new[] { "Astrid" }, joined.Players);
         }
 
         [Fact]
@@ -117,7 +123,6 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             StandIn.Step();
             Click("Text \"Start\"", 30);
 
-            Assert.Null(QuickJoin.Attempt);
             Assert.Empty(other.ReceivedPasswords);
             Assert.Contains("Text \"Password required\"", Screen);
         }

@@ -93,7 +93,7 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             Png(TitleImage, 200, 100, (x, y) => x < 120 ? 0xDD2222FFu : 0u);
             Png("Scrubbed_Title_Screen/TitleImage_Hover.png", 200, 100, (x, y) => x < 120 ? 0x2222DDFFu : 0u);
             Wav("Scrubbed_Title_Screen/TitleImage_Hover.wav", 1f);
-            Start("[1. Server]\nAddress = play.example.com\n\n[2. Title Image]\nTitle hover start at (seconds) = 0.5\n");
+            Start("[1. Server]\nAddress = play.example.com\n\n[2. Title Image]\nTitle hover start at (seconds) = 0.5\nExtra hover area = 20\n");
             // TopCenter, 40 below the top edge, at its own size.
             Assert.Contains("RawImage \"ScrubbedTitleScreen_TitleImage\" texture 200x100 #DD2222FF at (860,940 200x100)", Screen);
 
@@ -113,7 +113,8 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             StandIn.Click(1045f, 990f);
             StandIn.Step(2);
             Assert.DoesNotContain("Text \"Back\"", Screen);
-            StandIn.Click(900f, 990f);
+            // Transparent too, but within the extra hover area beside the visible pixels.
+            StandIn.Click(990f, 990f);
             StandIn.Step(2);
             Assert.Contains("Text \"Back\"", Screen);
         }
@@ -221,6 +222,8 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
         {
             DedicatedServer server = ValheimStandIn.RegisterServer("play.example.com:2456", "secret");
             Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\nPassword = secret\n", "Astrid", "Ragnar");
+            // Played last since the title screen was built: neither the first nor the shown character.
+            PlatformPrefs.SetString("profile", "ragnar");
 
             Click("Text \"Example Hall\"");
             Click("Text \"Join\"");
@@ -232,8 +235,8 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             Click("Text \"Join\"", 30);
 
             Assert.Equal(new[] { "secret" }, server.ReceivedPasswords);
-            Assert.Equal(new[] { "Astrid" }, server.Players);
-            Assert.Contains("Connected to play.example.com:2456 as Astrid", Screen);
+            Assert.Equal(new[] { "Ragnar" }, server.Players);
+            Assert.Contains("Connected to play.example.com:2456 as Ragnar", Screen);
         }
 
         [Fact]
