@@ -30,6 +30,7 @@ namespace AlbeRel.ScrubbedTitleScreen
         private static JoinPageNavigation _navigation;
         private static string[] _pages = Array.Empty<string>();
         private static string[] _knownPages = Array.Empty<string>();
+        private static string _knownFolder;
         private static int _index;
         private static bool _hasOpening;
         private static TipNavigation _sequence;
@@ -46,7 +47,7 @@ namespace AlbeRel.ScrubbedTitleScreen
             // Keep the title screen and the matching read-only membership preview
             // consistent. A failed or cleared optional art source falls back to the
             // ordinary background instead of leaving an unexpected blank layer.
-            if (Background.Load(PresentationSettings.BackgroundFile?.Value, true))
+            if (Background.Load(PresentationSettings.BackgroundFile?.Value, false))
             {
                 return true;
             }
@@ -111,20 +112,20 @@ namespace AlbeRel.ScrubbedTitleScreen
                 string previousPage = CurrentPagePath();
                 bool wasOpening = OpeningPage;
                 // Paths may have been redirected since the previous invalidation.
-                Background.Load(PresentationSettings.BackgroundFile!.Value, true);
+                Background.Load(PresentationSettings.BackgroundFile!.Value, false);
                 string folder = PresentationSettings.ImagePagesFolder!.Value;
                 // A transient read/decode failure keeps the previous membership
                 // and image path so the cycle neither freezes nor changes order.
                 var scanned = ReadPages(folder);
                 // An empty folder setting clears pages on purpose. A scan that finds nothing keeps
-                // the old list instead.
+                // the old list of the same folder instead (ReadPages).
                 if (string.IsNullOrWhiteSpace(folder))
                 {
                     _pages = Array.Empty<string>();
                     Page.Clear();
                     Preview.Clear();
                 }
-                else if (scanned.Length != 0)
+                else
                     _pages = scanned;
                 _hasOpening = Background.Texture;
 
@@ -197,8 +198,12 @@ namespace AlbeRel.ScrubbedTitleScreen
             // Preserve the previous membership when one repaint observes a
             // transient read/decode failure; avoid rescanning between repaints.
             var pages = SplashPages.PathsIn(folder, background);
-            // An empty scan returns the last good list.
-            if (pages.Length != 0) _knownPages = pages;
+            // An empty scan returns the last good list of the same folder.
+            if (pages.Length != 0 || folder != _knownFolder)
+            {
+                _knownPages = pages;
+                _knownFolder = folder;
+            }
             return _knownPages;
         }
         private static string CurrentPagePath()

@@ -196,6 +196,7 @@ namespace AlbeRel.ScrubbedTitleScreen
             TitlePageButton.Destroy();
             BottomInformation.DestroyTitle();
             TitleBranding.Restore();
+            TitleScreenScrubber.Restore();
             CrosshairVisibility.Restore();
             ServerPageControls.Dispose();
             ConfirmationPresentation.Dispose();

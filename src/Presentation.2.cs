@@ -191,6 +191,9 @@ namespace AlbeRel.ScrubbedTitleScreen
         private int _bagPosition;
         private readonly List<int> _history = new List<int>();
         private int _historyPosition;
+        // The constructor's draw until it is replaced or moved on from; Select puts it back in the
+        // bag, so a choice made at once does not leave it unshown until the next bag.
+        private bool _drawnUnseen;
 
         internal TipNavigation(string[] messages, TipOrder order, System.Random random = null, string[] opening = null)
         {
@@ -211,6 +214,7 @@ namespace AlbeRel.ScrubbedTitleScreen
             if (_openingCount == 0 && _order == TipOrder.Random && messages.Length != 0)
             {
                 _index = Draw(-1);
+                _drawnUnseen = true;
             }
             _history.Add(_index);
         }
@@ -238,6 +242,8 @@ namespace AlbeRel.ScrubbedTitleScreen
             {
                 return;
             }
+            if (_drawnUnseen) _bagPosition--;
+            _drawnUnseen = false;
             _index = index;
             _history.Clear();
             _history.Add(index);
@@ -289,6 +295,7 @@ namespace AlbeRel.ScrubbedTitleScreen
             {
                 return Current;
             }
+            _drawnUnseen = false;
             // With no openings, in-order paging wraps directly; every other mode moves through the
             // history.
             if (_openingCount == 0 && _order == TipOrder.InOrder)

@@ -265,8 +265,8 @@ static class PresentationSettings
       ControlsScale = RenamedNumber("Join Page", "Controls scale",
         "Join Page", "Login panel scale", 1f, .3f, 2f,
         "Size of the confirmation panel: 1 = normal, 0.5 = half size.");
-      // The old Enabled flag is the fallback for the old Use title image flag. Either one being
-      // true switches a fresh Appearance to TitleImage.
+      // The old Enabled flag is the fallback for the old Use title image flag. Use title image, or
+      // Enabled where it is absent, being true switches a fresh Appearance to TitleImage.
       bool inheritedEnabled = Old("Join Page Join Image", "Enabled", false);
       bool inheritedTitleImage = Old("Join Page Button", "Use title image",
         inheritedEnabled);
@@ -367,15 +367,16 @@ static class PresentationSettings
   /// </summary>
   static void Changed(object sender, SettingChangedEventArgs args)
   {
-    // During a full reload everything is rebuilt anyway, so per-setting refreshes are skipped.
-    if (Plugin.Reloading) return;
     string section = args.ChangedSetting.Definition.Section;
     string key = args.ChangedSetting.Definition.Key;
-    // Changing server identity closes an open page. This runs before the Entries check because
-    // these keys are not bound in this class.
+    // Changing server identity closes an open page, also during a reload, which does not rebuild
+    // the page's server. This runs before the Entries check because these keys are not bound in
+    // this class.
     if (section == "1. Server" &&
         (key == "Name" || key == "Address" || key == "Password"))
       ServerPage.Close();
+    // During a full reload everything else is rebuilt anyway, so per-setting refreshes are skipped.
+    if (Plugin.Reloading) return;
     if (!Entries.Contains(args.ChangedSetting)) return;
     // Settings that change which images or tip lists exist force the title image and pause button
     // to rebuild.

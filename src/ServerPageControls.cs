@@ -124,9 +124,10 @@ namespace AlbeRel.ScrubbedTitleScreen
                 !ServerPage.CanJoin || !cover) { ClearArtwork(); return; }
             var path = PresentationSettings.ButtonAppearance.Value == JoinButtonAppearance.TitleImage ?
                 Plugin.ImageFile : PresentationSettings.JoinButtonFile.Value;
-            // Without the normal image there is no artwork. The hover image is optional and is
-            // looked up from a path derived from the same file.
-            var image = Normal.Load(path, true);
+            // Without the normal image there is no artwork, so a missing file drops the one loaded
+            // before. The hover image is optional and is looked up from a path derived from the
+            // same file.
+            var image = Normal.Load(path, false);
             if (!image) { ClearArtwork(); return; }
             var hover = Hover.Load(TitleImageRollover.CompanionPath(path), false);
             var rectTransform = _join.transform as RectTransform;

@@ -119,8 +119,8 @@ sealed class TipSettings
       "Tip text color. <color> tags can give individual words their own colors.");
     Bold = PresentationSettings.Bind(section, "Bold text", true,
       "Use bold tip text. Both styles have an outline.");
-    // Migrates the old "Tip background darkness" value. The converter maps it into the backing
-    // opacity this key now holds, depending on the colour space.
+    // Migrates the old "Text backing opacity" value. The converter maps it into the darkness this
+    // key now holds, depending on the colour space.
     Backing = PresentationSettings.RenamedNumber(section, "Text backing opacity",
       section, "Tip background darkness", .9f, 0f, 1f,
       "Darkness behind tips: 0 = none, 0.5 = medium, 1 = black. Text color is separate.",

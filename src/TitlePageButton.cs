@@ -71,9 +71,11 @@ namespace AlbeRel.ScrubbedTitleScreen
                 label.text = QuickJoin.PageName;
                 label.richText = false;
             }
-            // Locked while a join attempt is in progress.
-            _button.interactable = QuickJoin.Attempt == null;
+            // Attach leaves out a button that cannot be used, so the entry is joined to the
+            // navigation first and then locked while a join attempt is in progress.
+            _button.interactable = true;
             TitleImageNavigation.Attach(startup, _button);
+            _button.interactable = QuickJoin.Attempt == null;
         }
 
         internal static void Destroy()

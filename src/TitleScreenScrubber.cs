@@ -8,6 +8,17 @@ namespace AlbeRel.ScrubbedTitleScreen
     /// </summary>
     internal static class TitleScreenScrubber
     {
+        private static GameObject _hiddenNotice;
+
+        /// <summary>
+        /// Shows the notice this class hid again, for the plugin's unload.
+        /// </summary>
+        internal static void Restore()
+        {
+            if (_hiddenNotice) _hiddenNotice.SetActive(true);
+            _hiddenNotice = null;
+        }
+
         internal static void Apply(FejdStartup startup)
         {
             if (startup == null)
@@ -15,8 +26,9 @@ namespace AlbeRel.ScrubbedTitleScreen
                 return;
             }
 
-            if (startup.m_moddedText != null)
+            if (startup.m_moddedText != null && startup.m_moddedText.activeSelf)
             {
+                _hiddenNotice = startup.m_moddedText;
                 startup.m_moddedText.SetActive(false);
             }
 

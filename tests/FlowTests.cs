@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -46,6 +47,30 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
 
             Click(shown);
             Assert.Contains("Join this server with your most recently selected character?", Screen);
+        }
+
+        [Fact]
+        public void ArtworkSetToAMissingFile_GivesWayToTheBackdropAndTheTextButton()
+        {
+            Png(TitleImage, 200, 100, 0xDD2222FF);
+            Png("Scrubbed_Title_Screen/JoinBackground.png", 64, 36, 0x101080FF);
+            Png("Scrubbed_Title_Screen/Pages/01.png", 64, 36, 0x801010FF);
+            Directory.CreateDirectory(Path.Combine(Folder, "Empty"));
+            Start("[1. Server]\nAddress = play.example.com\n\n[5. Join Page Button]\nAppearance = TitleImage\n");
+            Click("ScrubbedTitleScreen_TitleImage");
+            Assert.Contains("ScrubbedTitleScreen_JoinButtonImage\" texture 200x100 #DD2222FF", Screen);
+
+            // No JoinButton.png: the title image may not stand in for it.
+            PresentationSettings.ButtonAppearance.Value = JoinButtonAppearance.CustomImage;
+            Setting<string>("4. Join Page", "PNG file").Value = "Scrubbed_Title_Screen/Missing.png";
+            Setting<string>("4. Join Page", "Image pages folder").Value = "Empty";
+            StandIn.Step();
+            Press(KeyCode.PageDown);
+
+            Assert.DoesNotContain("JoinButtonImage", Screen);
+            Assert.Contains("Text \"Join\"", Screen);
+            Assert.DoesNotContain("#101080FF", Screen);
+            Assert.DoesNotContain("#801010FF", Screen);
         }
 
         [Fact]
@@ -106,6 +131,34 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             Assert.DoesNotMatch("Text \"Example Hall\" at .*disabled", Screen);
             JoinFromTitle("Text \"Example Hall\"");
             Assert.Contains("Text \"Failed to connect\"", Screen);
+        }
+
+        [Fact]
+        public void FailedSwitchFromThePauseMenu_LeavesTheTitleEntryInTheKeyboardNavigation()
+        {
+            ValheimStandIn.RegisterServer("other.example.com:2456");
+            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n\n[4. Join Page]\nConfirm before joining = false\n", "Astrid");
+            JoinThroughTheGame("other.example.com:2456");
+            Press(KeyCode.Escape);
+            Click("Text \"Example Hall\"");
+            Click("Text \"Join\"", 40);
+            Click("Text \"OK\"");
+
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.UpArrow);
+            Assert.Matches("Text \"Example Hall\" at .* \\[selected\\]", Screen);
+        }
+
+        [Fact]
+        public void StsReload_ThatChangesTheServer_ClosesAnOpenPage()
+        {
+            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n", "Astrid");
+            Click("Text \"Example Hall\"");
+            Assert.Contains("Text \"Back\"", Screen);
+
+            File.WriteAllText(Path.Combine(Folder, ConfigName), ConfigText.Replace("Address = play.example.com", "Address = other.example.com"));
+            Type("sts reload");
+            Assert.DoesNotContain("Text \"Back\"", Screen);
         }
 
         [Fact]

@@ -352,6 +352,7 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             Unload();
 
             Assert.False(Harmony.HasAnyPatches(Plugin.Guid));
+            Assert.Contains("You are playing a modded game", Screen);
             Assert.Contains("Image \"Logo\"", Screen);
             Assert.DoesNotContain("ScrubbedTitleScreen_", Screen);
             Assert.DoesNotContain("Text \"Back\"", Screen);

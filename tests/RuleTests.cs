@@ -74,15 +74,15 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
         }
 
         [Fact]
-        public void Select_TakesTheTipOutOfTheCurrentBag()
+        public void Select_AtOnce_TakesTheChoiceOutOfTheBag_AndPutsTheUnshownDrawBack()
         {
-            var navigation = new TipNavigation(new[] { "a", "b", "c" }, TipOrder.Random, new System.Random(1));
-            string first = navigation.Current;
-            string chosen = new[] { "a", "b", "c" }.First(tip => tip != first);
-            navigation.Select(Array.IndexOf(new[] { "a", "b", "c" }, chosen));
-            // The one tip left in the bag comes next, then a new bag starts.
-            string next = navigation.Move(1);
-            Assert.DoesNotContain(next, new[] { first, chosen });
+            for (int seed = 0; seed < 40; seed++)
+            {
+                // As the server page does when it keeps the opening picture: a choice made before any draw was shown.
+                var navigation = new TipNavigation(new[] { "", "p1", "p2" }, TipOrder.Random, new System.Random(seed));
+                navigation.Select(0);
+                Assert.Equal(3, new[] { navigation.Current, navigation.Move(1), navigation.Move(1) }.Distinct().Count());
+            }
         }
 
         [Fact]
