@@ -530,12 +530,15 @@ namespace AlbeRel.ScrubbedTitleScreen
                     _invalidated = true;
                 return;
             }
+            Menu menu = _menu;
             _page = null;
             _server = null;
             _menu = null;
             Active = false;
             ClosedFrame = Time.frameCount;
             UnifiedPopup.Pop();
+            // Focus was on the page's buttons, which are gone with it.
+            if (menu) PauseJoinButton.Select(menu);
         }
 
         /// <summary>

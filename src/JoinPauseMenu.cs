@@ -105,6 +105,15 @@ namespace AlbeRel.ScrubbedTitleScreen
             continueButton.navigation = navigation;
         }
 
+        /// <summary>
+        /// Gives keyboard and gamepad focus back to the entry when its page closes, as the game's
+        /// own popups on this menu hand it back to their button.
+        /// </summary>
+        internal static void Select(Menu menu)
+        {
+            if (_menu == menu && _button && _button.gameObject.activeInHierarchy) _button.Select();
+        }
+
         internal static void Destroy()
         {
             if (_button) UnityEngine.Object.Destroy(_button.gameObject);

@@ -163,7 +163,7 @@ namespace AlbeRel.ScrubbedTitleScreen
                     // Bind independently shuffled backdrop and page batches to a
                     // deterministic starting entry so the visible picture and its
                     // membership key mean the same thing from the first repaint.
-                    int selected = previousPage is not null ? Array.IndexOf(keys, previousPage) :
+                    int selected = previousPage is not null ? _index :
                         hadSequence && wasOpening && _hasOpening ? 0 :
                         !_hasOpening && PresentationSettings.ImageOrder.Value == TipOrder.InOrder ? _index : -1;
                     if (selected >= 0) _sequence.Select(selected);
@@ -265,9 +265,10 @@ namespace AlbeRel.ScrubbedTitleScreen
         /// </summary>
         internal static void Dispose() { Clear(); _knownPages = Array.Empty<string>(); Background.Clear(); Page.Clear(); Preview.Clear(); }
         /// <summary>
-        /// Only marks the images to be reloaded on their next load.
+        /// Marks the images to be reloaded on their next load, and forgets the last pages found,
+        /// so pages deleted since are not kept as if the scan had failed.
         /// </summary>
-        internal static void ResetImages() { Background.Invalidate(); Page.Invalidate(); Preview.Invalidate(); }
+        internal static void ResetImages() { Background.Invalidate(); Page.Invalidate(); Preview.Invalidate(); _knownPages = Array.Empty<string>(); }
     }
 
     // Fits the configured PNG inside the existing artwork panel.

@@ -267,9 +267,10 @@ namespace AlbeRel.ScrubbedTitleScreen {
             // Confirmation instances only track visibility here. They change tips through Advance
             // calls from outside.
             if (_confirmation) return;
-            // Input is ignored on the creation frame, so the click that opened the menu does not
-            // also advance the tip. With fewer than two messages there is nothing to cycle.
-            if (!visible || Time.frameCount == _createdFrame || _messageCount < 2 || MenuInputs.TextEntryActive()) return;
+            // Input is ignored on the creation frame and on the frame the server page closed, so
+            // the click that opened the menu or closed the page does not also advance the tip.
+            // With fewer than two messages there is nothing to cycle.
+            if (!visible || Time.frameCount == _createdFrame || Time.frameCount == ServerPage.ClosedFrame || _messageCount < 2 || MenuInputs.TextEntryActive()) return;
             int direction = TipInput.Direction(_hits);
             // A mouse click only counts when it lands on the tip text rectangle. Overlay canvases
             // need a null camera for the test.

@@ -390,6 +390,10 @@ static class PresentationSettings
       Plugin.RefreshCustomImage(FejdStartup.instance);
       PauseJoinButton.Refresh(Menu.instance);
     }
+    // An open page's Join button can show the title image.
+    if (section == "2. Title Image" && key == "PNG file" &&
+        ButtonAppearance.Value == JoinButtonAppearance.TitleImage)
+      SwitchConfirmation.Refresh(false, false, false, true);
     if (section == "3. Title Branding")
       TitleBranding.Refresh(FejdStartup.instance);
     if (section == "8. Project Changelog")

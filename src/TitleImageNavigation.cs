@@ -85,9 +85,9 @@ namespace AlbeRel.ScrubbedTitleScreen
             Buttons.SetValue(startup, visualOrder.Concat(new[] { image }).ToArray());
 
             // The wrap links join the first and last usable buttons, skipping hidden or disabled
-            // ones.
+            // ones. Only a button's own state counts, as the whole menu may be hidden just now.
             Button[] active = visualOrder.Where(b =>
-                b.gameObject.activeInHierarchy && b.IsInteractable()).ToArray();
+                b.gameObject.activeSelf && b.IsInteractable()).ToArray();
             if (active.Length == 0)
             {
                 return;

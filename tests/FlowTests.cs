@@ -150,15 +150,73 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
         }
 
         [Fact]
-        public void StsReload_ThatChangesTheServer_ClosesAnOpenPage()
+        public void TitleEntry_BuiltWhileTheMenuIsHidden_JoinsTheKeyboardNavigation()
         {
+            Start(null, "Astrid");
+            Click("Text \"Start Game\"");
+            File.WriteAllText(Path.Combine(Folder, ConfigName),
+                ConfigText.Replace("Name = \n", "Name = Example Hall\n").Replace("Address = \n", "Address = play.example.com\n"));
+            Type("sts reload");
+            Click("Text \"Back\"");
+
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.UpArrow);
+            Assert.Matches("Text \"Example Hall\" at .* \\[selected\\]", Screen);
+        }
+
+        [Fact]
+        public void StsReload_RereadsThePages_AndClosesAPageOfAnotherServer()
+        {
+            Png("Scrubbed_Title_Screen/JoinBackground.png", 64, 36, 0x101080FF);
+            foreach (var (number, colour) in new[] { ("01", 0x801010FFu), ("02", 0x108010FFu), ("03", 0x808010FFu) })
+                Png("Scrubbed_Title_Screen/Pages/" + number + ".png", 64, 36, colour);
             Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n", "Astrid");
             Click("Text \"Example Hall\"");
-            Assert.Contains("Text \"Back\"", Screen);
+            Press(KeyCode.PageDown);
+            Press(KeyCode.PageDown);
+            Assert.Contains("#108010FF", Screen);
 
+            // The page shown is deleted: its neighbour takes its place.
+            File.Delete(Path.Combine(Folder, "Scrubbed_Title_Screen/Pages/02.png"));
+            Type("sts reload");
+            Assert.Contains("#808010FF", Screen);
+
+            foreach (string page in Directory.GetFiles(Path.Combine(Folder, "Scrubbed_Title_Screen/Pages"))) File.Delete(page);
             File.WriteAllText(Path.Combine(Folder, ConfigName), ConfigText.Replace("Address = play.example.com", "Address = other.example.com"));
             Type("sts reload");
             Assert.DoesNotContain("Text \"Back\"", Screen);
+
+            Click("Text \"Example Hall\"");
+            Press(KeyCode.PageDown);
+            Assert.DoesNotContain("#801010FF", Screen);
+            Assert.DoesNotContain("#808010FF", Screen);
+        }
+
+        [Fact]
+        public void TheClickThatClosesThePage_LeavesTheTitleTip()
+        {
+            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n\n[7. Title Screen Tips]\nEnabled = true\nUse join page tips = false\nTips = Alpha||Beta\n" +
+                  "Tip order = InOrder\nAnchor = BottomCenter\nMaximum width = 1800\n");
+            Assert.Contains("Text \"Alpha\"", Screen);
+            Click("Text \"Example Hall\"");
+            Click("Text \"Back\"");
+            Assert.Contains("Text \"Alpha\"", Screen);
+        }
+
+        [Fact]
+        public void ClosingThePausePage_GivesTheKeyboardBackToTheMenu()
+        {
+            ValheimStandIn.RegisterServer("other.example.com:2456");
+            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n", "Astrid");
+            JoinThroughTheGame("other.example.com:2456");
+            Press(KeyCode.Escape);
+            Press(KeyCode.UpArrow);
+            Press(KeyCode.Return);
+            Assert.Contains("Text \"Back\"", Screen);
+
+            Press(KeyCode.Escape);
+            Press(KeyCode.UpArrow);
+            Assert.Matches("Text \"Quit\" at .* \\[selected\\]", Screen);
         }
 
         [Fact]

@@ -305,6 +305,12 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
             StandIn.Step();
             Assert.DoesNotContain("ScrubbedTitleScreen_JoinButtonImage", Screen);
             Assert.Contains("Text \"Join\"", Screen);
+
+            PresentationSettings.ButtonAppearance.Value = JoinButtonAppearance.TitleImage;
+            Png("Art/New.png", 120, 60, 0xAA22AAFF);
+            Setting<string>("2. Title Image", "PNG file").Value = "Art/New.png";
+            StandIn.Step();
+            Assert.Contains("ScrubbedTitleScreen_JoinButtonImage\" texture 120x60 #AA22AAFF", Screen);
         }
 
         [Fact]
