@@ -119,9 +119,10 @@ namespace AlbeRel.ScrubbedTitleScreen
                 }
 
                 CancelLoad();
+                // A forced reload of the same file does not warn about it again.
+                if (resolved != _path) _warned = false;
                 _path = resolved;
                 _written = written;
-                _warned = false;
 
                 // An empty file name turns the sound off completely, dropping any cached clip.
                 if (resolved.Length == 0)

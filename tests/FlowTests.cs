@@ -74,6 +74,17 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
         }
 
         [Fact]
+        public void UndecodableHoverSound_IsReportedOnce()
+        {
+            Png(TitleImage, 200, 100, 0xDD2222FF);
+            Write("Sounds/Hover.flac", "not audio");
+            Start("[1. Server]\nAddress = play.example.com\n\n[2. Title Image]\nTitle hover sound file = Sounds/Hover.flac\n", "Astrid");
+            Click("Text \"Start Game\"");
+            Click("Text \"Back\"");
+            Assert.Single(Regex.Matches(Warnings, "Hover sound could not load"));
+        }
+
+        [Fact]
         public void TitleTips_ReuseTheJoinLists_OpeningsFirst_ThenTheFileShuffled()
         {
             Write("Scrubbed_Title_Screen/OpeningTips.txt", "Welcome");
