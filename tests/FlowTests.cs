@@ -231,6 +231,23 @@ namespace AlbeRel.ScrubbedTitleScreen.Tests
         }
 
         [Fact]
+        public void DisconnectedWithThePausePageOpen_TheTitleTakesTheKeyboardAgain()
+        {
+            ValheimStandIn.RegisterServer("other.example.com:2456");
+            Start("[1. Server]\nName = Example Hall\nAddress = play.example.com\n", "Astrid");
+            JoinThroughTheGame("other.example.com:2456");
+            Press(KeyCode.Escape);
+            Click("Text \"Example Hall\"");
+
+            ZNet.instance.RPC_Error(ZNet.instance.GetServerPeer().m_rpc, (int)ZNet.ConnectionStatus.ErrorDisconnected);
+            StandIn.Step(10);
+            Click("Text \"OK\"");
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.UpArrow);
+            Assert.Matches("Text \"Example Hall\" at .* \\[selected\\]", Screen);
+        }
+
+        [Fact]
         public void JoiningAnotherServer_CancelsTheQuickJoin_AndKeepsItsPassword()
         {
             ValheimStandIn.RegisterServer("play.example.com:2456", "secret");

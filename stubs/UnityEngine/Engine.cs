@@ -119,8 +119,9 @@ namespace UnityEngine
 
         internal static void DestroyNow(Object value)
         {
-            if (!value) return;
+            // Taken off the list even when already gone, as a scene change may destroy what was queued.
             PendingDestroy.Remove(value);
+            if (!value) return;
             if (value is GameObject owner)
             {
                 // Cleared first, so the subtree counts as inactive and gets OnDisable before OnDestroy.
