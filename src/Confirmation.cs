@@ -1,5 +1,4 @@
 using HarmonyLib;
-using System;
 using System.Reflection;
 using TMPro;
 using UnityEngine;

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.EventSystems;
 using System;
-using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,8 +1,6 @@
 using HarmonyLib;
 using System.Collections.Generic;
-using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.EventSystems;
 
 namespace AlbeRel.ScrubbedTitleScreen
 {

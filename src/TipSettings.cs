@@ -1,9 +1,5 @@
 using BepInEx.Configuration;
-using HarmonyLib;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
-using Object = UnityEngine.Object;
 
 namespace AlbeRel.ScrubbedTitleScreen;
 
