@@ -307,7 +307,7 @@ namespace AlbeRel.ScrubbedTitleScreen {
             _measureBacking = true;
             var rect = (RectTransform)transform;
             float scale = _settings.Scale.Value;
-            const float baseSize = 24f;
+            const float baseSize = TipTypography.BaseSize;
             // The box is capped to the parent minus 40 px. For example, a parent 300 wide with a
             // setting of 500 gives 260.
             float width = Mathf.Min(_settings.Width.Value, Mathf.Max(1f, parent.rect.width - 40f));

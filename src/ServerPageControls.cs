@@ -445,10 +445,10 @@ namespace AlbeRel.ScrubbedTitleScreen
             var rect = rectTransform.rect;
             if (!TipBackingGeometry.HasContent(rect.size) || color.a <= 0f) return;
             var fade = TipBackingGeometry.Softness(rect.size, _softness);
-            const int segments = 36;
+            const int segments = TipBackingGeometry.ContourPoints;
             // With no fade there is only ring 0, a solid fan around the centre vertex. Otherwise
             // 13 rings of 36 vertices each blend the opacity outward.
-            var rings = fade > 0f ? 12 : 0;
+            var rings = fade > 0f ? TipBackingGeometry.FadeSteps : 0;
             vertices.AddVert(new Vector3(rect.center.x, rect.center.y), color, Vector2.zero);
             for (var ring = 0; ring <= rings; ring++)
             {

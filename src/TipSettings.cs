@@ -122,7 +122,7 @@ sealed class TipSettings
       "Darkness behind tips: 0 = none, 0.5 = medium, 1 = black. Text color is separate.",
       value => TipBackingGeometry.Darkness(value, PresentationSettings.LinearColorSpace));
     EdgeSoftness = PresentationSettings.RenamedNumber(section,
-      "Edge softness", section, "Background edge softness", 48f, 0f,
+      "Edge softness", section, "Background edge softness", TipBackingGeometry.DefaultSoftness, 0f,
       120f,
       "Width of the fading background edge in UI pixels. 0 gives a sharp edge.");
   }
