@@ -42,8 +42,7 @@ namespace AlbeRel.ScrubbedTitleScreen
             if (_connected.m_type == ServerJoinDataType.Dedicated && _connected.Dedicated.m_port == server.Port &&
                 MultiBackendMatchmaking.GetServerIPCached(_connected.Dedicated, out var connectedAddress) &&
                 MultiBackendMatchmaking.GetServerIPCached(configured.Dedicated, out var configuredAddress) &&
-                connectedAddress is { } selectedAddress && configuredAddress is { } targetAddress &&
-                selectedAddress.Equals(targetAddress)) return true;
+                connectedAddress != null && connectedAddress.Equals(configuredAddress)) return true;
 
             var liveCurrent = MultiBackendMatchmaking.GetServerMatchmakingData(_connected, default(DateTime));
             var liveTarget = MultiBackendMatchmaking.GetServerMatchmakingData(configured, default(DateTime));

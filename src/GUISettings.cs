@@ -109,8 +109,7 @@ namespace AlbeRel.ScrubbedTitleScreen
             _triggers = button.animationTriggers;
             // Reflection reads Unity's non-public hover state, so a button already under the
             // cursor starts out highlighted.
-            object value = PointerInside != null ? PointerInside.Invoke(button, null) : null;
-            _pointerInside = value is bool && (bool)value;
+            _pointerInside = PointerInside?.Invoke(button, null) is bool inside && inside;
             _pointer = ZInput.pointerPosition;
             Refresh(true);
         }
@@ -131,7 +130,7 @@ namespace AlbeRel.ScrubbedTitleScreen
                 || ZInput.GetKeyDown(KeyCode.DownArrow, true) || ZInput.GetKeyDown(KeyCode.LeftArrow, true)
                 || ZInput.GetKeyDown(KeyCode.RightArrow, true) || ZInput.GetKeyDown(KeyCode.Return, true))
                 _keyboard = true;
-            Vector2 pointer = (Vector2)ZInput.pointerPosition;
+            Vector2 pointer = ZInput.pointerPosition;
             if (pointer != _pointer || ZInput.GetMouseButtonDown(0)) _keyboard = false;
             _pointer = pointer;
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace AlbeRel.ScrubbedTitleScreen
@@ -24,7 +25,7 @@ namespace AlbeRel.ScrubbedTitleScreen
                 string name = Path.GetFileName(path) + extension;
                 // Case-insensitive name match. Sorting the files ordinally keeps the chosen file
                 // stable when several differ only by case.
-                var match = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OrderBy(Directory.GetFiles(directory), p => p, StringComparer.Ordinal), p =>
+                var match = Directory.GetFiles(directory).OrderBy(p => p, StringComparer.Ordinal).FirstOrDefault(p =>
                     string.Equals(Path.GetFileName(p), name, StringComparison.OrdinalIgnoreCase));
                 if (match is not null) return match;
             }

@@ -110,8 +110,8 @@ namespace AlbeRel.ScrubbedTitleScreen
                 string previousPage = CurrentPagePath();
                 bool wasOpening = OpeningPage;
                 // Paths may have been redirected since the previous invalidation.
-                Background.Load(PresentationSettings.BackgroundFile!.Value, false);
-                string folder = PresentationSettings.ImagePagesFolder!.Value;
+                Background.Load(PresentationSettings.BackgroundFile.Value, false);
+                string folder = PresentationSettings.ImagePagesFolder.Value;
                 // A transient read/decode failure keeps the previous membership
                 // and image path so the cycle neither freezes nor changes order.
                 var scanned = ReadPages(folder);
@@ -129,7 +129,7 @@ namespace AlbeRel.ScrubbedTitleScreen
 
                 // The cycle's shuffled order is stored in a parallel membership key
                 // sequence. Position 0 is the backdrop when there is one and has no path.
-                int pageNumber = System.Array.IndexOf(_pages, previousPage);
+                int pageNumber = Array.IndexOf(_pages, previousPage);
                 // Example: with a backdrop, the page at array slot 2 sits at index 3. An unknown
                 // page keeps the opening page or clamps the old index into range.
                 _index = pageNumber < 0 ? (wasOpening ? 0 : Mathf.Clamp(_index, 0, PageCount - 1)) : pageNumber + (_hasOpening ? 1 : 0);
@@ -154,7 +154,7 @@ namespace AlbeRel.ScrubbedTitleScreen
                 Array.Copy(_pages, 0, keys, _hasOpening ? 1 : 0, _pages.Length);
                 // The sequence is rebuilt only when its keys or the order setting change, which
                 // keeps the shuffled position between repaints.
-                if (_sequence is null || !_sequence.Matches(keys, PresentationSettings.ImageOrder!.Value))
+                if (_sequence is null || !_sequence.Matches(keys, PresentationSettings.ImageOrder.Value))
                 {
                     bool hadSequence = _sequence is not null;
                     _sequence = new TipNavigation(keys, PresentationSettings.ImageOrder.Value);
@@ -216,7 +216,7 @@ namespace AlbeRel.ScrubbedTitleScreen
             if (_sequence is null || direction == 0) return;
             // Becomes -1 if the returned key is not among the image keys. CurrentPagePath then
             // yields null and nothing is shown.
-            _index = System.Array.IndexOf(_imageKeys, _sequence.Move(direction));
+            _index = Array.IndexOf(_imageKeys, _sequence.Move(direction));
             ShowBackground(OpeningPage ? Background.Texture : Page.Load(CurrentPagePath(), true));
             if (_information) _information.SetPageVisible(true);
         }
@@ -277,9 +277,9 @@ namespace AlbeRel.ScrubbedTitleScreen
         private void LateUpdate()
         {
             // Runs every frame, so it follows container resizes and texture swaps.
-            if (!_image || !_image.texture || base.transform.parent is not RectTransform container) return;
+            if (!_image || !_image.texture || transform.parent is not RectTransform container) return;
             var (width, height, u, v, uWidth, uHeight) = PresentationMath.Fit(container.rect.width, container.rect.height, _image.texture.width, _image.texture.height, PresentationSettings.Fit.Value);
-            var rect = (RectTransform)base.transform;
+            var rect = (RectTransform)transform;
             // Centred anchors let sizeDelta be the absolute size.
             rect.pivot = rect.anchorMax = rect.anchorMin = new Vector2(.5f, .5f);
             rect.anchoredPosition = Vector2.zero;

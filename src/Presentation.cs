@@ -161,7 +161,7 @@ namespace AlbeRel.ScrubbedTitleScreen {
         private bool _measureBacking = true;
         private bool _laidOut;
         private bool _hasBacking;
-        private readonly List<UnityEngine.EventSystems.RaycastResult> _hits = new List<UnityEngine.EventSystems.RaycastResult>();
+        private readonly List<RaycastResult> _hits = new List<RaycastResult>();
         private readonly CycleTimer _timer = new CycleTimer();
         private static TipNavigation _joinNavigation;
         private static TipNavigation _pauseNavigation;

@@ -285,12 +285,12 @@ static class PresentationSettings
         "Join Page Button", "Anchor", ScreenAnchor.TopCenter,
         "Screen position of the Join image. Use Offset X and Y to move it. Title image placement is separate.");
       ImageX = RenamedNumber("Join Page Join Image", "Offset X",
-        "Join Page Button", "Offset X", 0f, -PresentationSettings.OffsetLimit,
-        PresentationSettings.OffsetLimit,
+        "Join Page Button", "Offset X", 0f, -OffsetLimit,
+        OffsetLimit,
         "UI pixels from the anchor. Positive moves right; negative moves left.\nArtwork may extend beyond the screen, including its transparent margins.");
       ImageY = RenamedNumber("Join Page Join Image", "Offset Y",
-        "Join Page Button", "Offset Y", -40f, -PresentationSettings.OffsetLimit,
-        PresentationSettings.OffsetLimit,
+        "Join Page Button", "Offset Y", -40f, -OffsetLimit,
+        OffsetLimit,
         "UI pixels from the anchor. Positive moves up; negative moves down.\nTopCenter with Y = 0 places the top PNG edge at the top of the screen. Transparent margins may need a positive Y.");
       ImageScale = RenamedNumber("Join Page Join Image", "Scale",
         "Join Page Button", "Scale", .2f, .01f, 10f,
@@ -403,7 +403,7 @@ static class PresentationSettings
       BottomInformation.RefreshTitle(FejdStartup.instance);
     // Join tips affect the open page unless it came from the pause menu with separate tips. Pause
     // tips affect it only when it came from the pause menu.
-    if ((section == "6. Join Page Tips" && (!ServerPage.FromPauseMenu || PresentationSettings.UseSharedPauseTips.Value)) ||
+    if ((section == "6. Join Page Tips" && (!ServerPage.FromPauseMenu || UseSharedPauseTips.Value)) ||
         (section == "9. In-game Page Tips" && ServerPage.FromPauseMenu))
       SwitchConfirmation.Refresh(false, false, true, false);
     if (section == "4. Join Page")

@@ -1,10 +1,10 @@
 namespace AlbeRel.ScrubbedTitleScreen
 {
+    /// <summary>
+    /// Stages of the server page: a splash first, then the join confirmation.
+    /// </summary>
     internal enum ServerPageStage
     {
-        /// <summary>
-        /// Stages of the server page: a splash first, then the join confirmation.
-        /// </summary>
         Splash,
         Confirmation
     }

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace AlbeRel.ScrubbedTitleScreen
 {
-    internal static partial class ServerPageControls
+    internal static class ServerPageControls
     {
         static readonly OptionalPng Normal = new OptionalPng("Join image");
         static readonly OptionalPng Hover = new OptionalPng("Join hover image");

@@ -255,8 +255,7 @@ namespace AlbeRel.ScrubbedTitleScreen
                 int position = Array.IndexOf(_bag, index, _bagPosition);
                 if (position >= 0)
                 {
-                    int value = _bag[_bagPosition];
-                    _bag[position] = value;
+                    _bag[position] = _bag[_bagPosition];
                     _bag[_bagPosition] = index;
                     _bagPosition++;
                 }

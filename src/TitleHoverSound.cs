@@ -107,8 +107,7 @@ namespace AlbeRel.ScrubbedTitleScreen
                 string resolved = HoverAudioFormat.Resolve(FileName);
                 bool exists = resolved.Length > 0 && File.Exists(resolved);
                 DateTime written = exists ? File.GetLastWriteTimeUtc(resolved) : default(DateTime);
-                AudioType type;
-                bool typeResolved = HoverAudioFormat.TryGetType(resolved, out type);
+                bool typeResolved = HoverAudioFormat.TryGetType(resolved, out AudioType type);
                 // A cached clip stays playable even if the file later disappears.
                 HasFile = (exists && typeResolved) || _clip;
                 // Same file with the same write time and nothing deferred means the cached clip is

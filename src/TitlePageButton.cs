@@ -1,4 +1,5 @@
 using HarmonyLib;
+using System.Linq;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
@@ -36,14 +37,13 @@ namespace AlbeRel.ScrubbedTitleScreen
             if (!_button)
             {
                 Button[] buttons = Buttons?.GetValue(startup) as Button[];
-                Button[] images = buttons == null ? null : System.Linq.Enumerable.ToArray(
-                    System.Linq.Enumerable.Where(buttons, b => b && b.gameObject.activeSelf));
-                if (images == null || images.Length == 0)
+                Button[] active = buttons?.Where(b => b && b.gameObject.activeSelf).ToArray();
+                if (active == null || active.Length == 0)
                 {
                     return;
                 }
 
-                Button source = images[0];
+                Button source = active[0];
                 // Cloned from the first active menu button to copy its look; its click listeners
                 // are replaced.
                 _button = Object.Instantiate(source, source.transform.parent, false);
